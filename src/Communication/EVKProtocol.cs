@@ -1376,7 +1376,7 @@ namespace I3CHub.Communication
             {
                 switch (sensor.communicationMode)
                 {
-                    case CommunicationModes.I2C:
+                    case SensorDevice.MODE_SELECT_I2C:
                         // This is a read-modify-write, so other bits in the register are kept. If
                         // the read fails, val stays 0 and every other bit is written back cleared.
                         ReadGenericRegister(SC, I2CStat, (byte)(reg_addr), 1, ref val);
@@ -1393,7 +1393,7 @@ namespace I3CHub.Communication
                         WriteGenericRegister(SC, I2CStat, (byte)(reg_addr + 0), 1, reg_val);
 
                         return;
-                    case CommunicationModes.I3C:
+                    case SensorDevice.MODE_SELECT_I3C:
                         ReadGenericRegisterI3C(SC, I3CStat, (byte)(reg_addr), 1, ref val);
                         temp_val = (byte)val;
                         if (bitval == 1)
@@ -1422,7 +1422,7 @@ namespace I3CHub.Communication
             {
                 switch (sensor.communicationMode)
                 {
-                    case CommunicationModes.I2C:
+                    case SensorDevice.MODE_SELECT_I2C:
                         ReadGenericRegister(SC, I2CStat, (byte)(reg_addr), 1, ref val);
                         bitval = (byte)val;
                         bitval = (byte)(bitval & bit_val);
@@ -1430,7 +1430,7 @@ namespace I3CHub.Communication
                         bitvalbool = bitval == 1;
 
                         return;
-                    case CommunicationModes.I3C:
+                    case SensorDevice.MODE_SELECT_I3C:
                         ReadGenericRegisterI3C(SC, I3CStat, (byte)(reg_addr), 1, ref val);
                         bitval = (byte)val;
                         bitval = (byte)(bitval & bit_val);
@@ -1479,7 +1479,7 @@ namespace I3CHub.Communication
             {
                 switch (sensor.communicationMode)
                 {
-                    case CommunicationModes.I2C:
+                    case SensorDevice.MODE_SELECT_I2C:
                         ReadGenericRegister(SC, I2CStat, (byte)(reg_addr), 1, ref val);
                         temp_val = (byte)val;
                         // This clears the group's bits in the current value and keeps the rest
@@ -1489,7 +1489,7 @@ namespace I3CHub.Communication
 
                         return WriteGenericRegister(SC, I2CStat, (byte)(reg_addr + 0), 1, reg_val);
 
-                    case CommunicationModes.I3C:
+                    case SensorDevice.MODE_SELECT_I3C:
                         ReadGenericRegisterI3C(SC, I3CStat, (byte)(reg_addr), 1, ref val);
                         temp_val = (byte)val;
                         temp_val &= (byte)(~mask_val);
@@ -1519,7 +1519,7 @@ namespace I3CHub.Communication
             {
                 switch (sensor.communicationMode)
                 {
-                    case CommunicationModes.I2C:
+                    case SensorDevice.MODE_SELECT_I2C:
                         bStatus = ReadGenericRegister(SC, I2CStat, (byte)(reg_addr), 1, ref val);
                         if (!bStatus)
                         {
@@ -1533,7 +1533,7 @@ namespace I3CHub.Communication
                         retval = bitval;
 
                         break;
-                    case CommunicationModes.I3C:
+                    case SensorDevice.MODE_SELECT_I3C:
                         bStatus = ReadGenericRegisterI3C(SC, I3CStat, (byte)(reg_addr), 1, ref val);
                         if (!bStatus)
                         {
@@ -1646,12 +1646,12 @@ namespace I3CHub.Communication
 
             switch (sensor.communicationMode)
             {
-                case CommunicationModes.I2C:
+                case SensorDevice.MODE_SELECT_I2C:
                     // Commands 1 (I2C) and 3 (I3C) request an SRAM read. The reply length is not
                     // checked, and the count copied is always the count that was requested.
                     WriteGenericBufferI2CEx(SC, I2CStat, 1, buflenghtbytes_count, outBuffer, htonsData, ref bufferlenIn);
                     break;
-                case CommunicationModes.I3C:
+                case SensorDevice.MODE_SELECT_I3C:
                     WriteGenericBufferI3CEx(SC, I3CStat, 3, buflenghtbytes_count, outBuffer, htonsData, ref bufferlenIn);
                     break;
             }
@@ -1664,10 +1664,10 @@ namespace I3CHub.Communication
 
                 switch (sensor.communicationMode)
                 {
-                    case CommunicationModes.I2C:
+                    case SensorDevice.MODE_SELECT_I2C:
                         WriteGenericBufferI2CEx(SC, I2CStat, 1, buflenghtbytes_count, outBuffer, htonsData2, ref bufferlenIn);
                         break;
-                    case CommunicationModes.I3C:
+                    case SensorDevice.MODE_SELECT_I3C:
                         WriteGenericBufferI3CEx(SC, I3CStat, 3, buflenghtbytes_count, outBuffer, htonsData2, ref bufferlenIn);
                         break;
                 }
@@ -1736,10 +1736,10 @@ namespace I3CHub.Communication
 
             switch (sensor.communicationMode)
             {
-                case CommunicationModes.I2C:
+                case SensorDevice.MODE_SELECT_I2C:
                     WriteGenericBufferI2CEx(SC, I2CStat, 2, buflenghtbytes_count, outBuffer, htonsData, ref bufferlen1);
                     break;
-                case CommunicationModes.I3C:
+                case SensorDevice.MODE_SELECT_I3C:
                     WriteGenericBufferI3CEx(SC, I3CStat, 4, buflenghtbytes_count, outBuffer, htonsData, ref bufferlen1);
                     break;
             }
@@ -1754,10 +1754,10 @@ namespace I3CHub.Communication
                 Array.Copy(_dataArray, chunk1len, outBuffer, 3, chunk2len);
                 switch (sensor.communicationMode)
                 {
-                    case CommunicationModes.I2C:
+                    case SensorDevice.MODE_SELECT_I2C:
                         WriteGenericBufferI2CEx(SC, I2CStat, 2, buflenghtbytes_count, outBuffer, htonsData, ref bufferlen1);
                         break;
-                    case CommunicationModes.I3C:
+                    case SensorDevice.MODE_SELECT_I3C:
                         WriteGenericBufferI3CEx(SC, I3CStat, 4, buflenghtbytes_count, outBuffer, htonsData, ref bufferlen1);
                         break;
                 }
@@ -1772,10 +1772,10 @@ namespace I3CHub.Communication
                 Array.Copy(_dataArray, chunk1len + chunk2len, outBuffer, 3, chunk3len);
                 switch (sensor.communicationMode)
                 {
-                    case CommunicationModes.I2C:
+                    case SensorDevice.MODE_SELECT_I2C:
                         WriteGenericBufferI2CEx(SC, I2CStat, 2, buflenghtbytes_count, outBuffer, htonsData, ref bufferlen1);
                         break;
-                    case CommunicationModes.I3C:
+                    case SensorDevice.MODE_SELECT_I3C:
                         WriteGenericBufferI3CEx(SC, I3CStat, 4, buflenghtbytes_count, outBuffer, htonsData, ref bufferlen1);
                         break;
                 }

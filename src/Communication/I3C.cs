@@ -8,7 +8,17 @@ namespace I3CHub.Communication
         public const int ST_READ = 1;
         public const int ST_WRITE = 2;
 
-        private int State = ST_IDLE;
+        /// <summary>
+        /// States a command script sets around its run: the EVKProtocol helpers refuse to start
+        /// while the bus is busy, so a finished transfer leaves it idle.
+        /// </summary>
+        public static class State
+        {
+            public const int DYN_ADDRESSING_DONE = ST_READ;
+            public const int I3C_TRANSFER_DONE = ST_IDLE;
+        }
+
+        private int state = ST_IDLE;
         internal static readonly byte READ_COMMAND = 1;
         internal static readonly byte WRITE_COMMAND = 2;
         public byte Address { get; set; }
@@ -16,11 +26,11 @@ namespace I3CHub.Communication
 
         public void SetState(int _state)
         {
-            State = _state;
+            state = _state;
         }
         public int GetState()
         {
-            return State;
+            return state;
         }
 
         /// <summary>

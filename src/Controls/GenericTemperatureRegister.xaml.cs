@@ -101,13 +101,13 @@ namespace I3CHub.Controls
             // leaves res false, so nothing is shown.
             switch (sensor.communicationMode)
             {
-                case  SensorDevice.CommunicationMode.I2C :
+                case  SensorDevice.MODE_SELECT_I2C :
                     {
                         res = EVK.ReadGenericRegister(SC, I2CStat, sr.address, sr.bytes_count, ref value);
                     break;
                 }
 
-                case SensorDevice.CommunicationMode.I3C:
+                case SensorDevice.MODE_SELECT_I3C:
                     {
                         res = EVK.ReadGenericRegisterI3C(SC, I3CStat, sr.address, sr.bytes_count, ref value);
                         break;
@@ -140,13 +140,13 @@ namespace I3CHub.Controls
 
             switch (sensor.communicationMode)
             {
-                case SensorDevice.CommunicationMode.I2C:
+                case SensorDevice.MODE_SELECT_I2C:
                     {
                         EVK.WriteGenericRegister(SC, I2CStat, sr.address, sr.bytes_count, data_to_arr);
                         break;
                     }
 
-                case SensorDevice.CommunicationMode.I3C:
+                case SensorDevice.MODE_SELECT_I3C:
                     {
                         EVK.WriteGenericRegisterI3C(SC, I3CStat, sr.address, sr.bytes_count, data_to_arr);
                         break;

@@ -81,10 +81,10 @@ namespace I3CHub.Controls
             // other mode writes no page.
             switch (sensor.communicationMode)
             {
-                case EVKProtocol.EVK_COMM_MODE.I2C:
+                case SensorDevice.MODE_SELECT_I2C:
                     EVK.WriteGenericRegister(SC, I2CStat, 0x7F, 1, new byte[1] { DMV.PagePointer });
                     break;
-                case EVKProtocol.EVK_COMM_MODE.I3C:
+                case SensorDevice.MODE_SELECT_I3C:
                     EVK.WriteGenericRegisterI3C(SC, I3CStat, 0x7F, 1, new byte[1] { DMV.PagePointer });
                     break;
             }
@@ -104,7 +104,7 @@ namespace I3CHub.Controls
 
             switch (sensor.communicationMode)
             {
-                case EVKProtocol.EVK_COMM_MODE.I2C:
+                case SensorDevice.MODE_SELECT_I2C:
 
                     //Disable IN31
                     EVK.WriteGenericRegister(SC, I2CStat, 0x14, 1, new byte[1] { 0x0 });
@@ -116,7 +116,7 @@ namespace I3CHub.Controls
                     EVK.WriteGenericRegister(SC, I2CStat, 0x19, 1, new byte[1] { 0xAA });
 
                     break;
-                case EVKProtocol.EVK_COMM_MODE.I3C:
+                case SensorDevice.MODE_SELECT_I3C:
                     //Disable IN31
                     EVK.WriteGenericRegisterI3C(SC, I3CStat, 0x14, 1, new byte[1] { 0x0 });
 

@@ -95,7 +95,7 @@ namespace I3CHub.Controls
             // mode other than I2C or I3C skips both the setup and the readback.
             switch (sensor.communicationMode)
             {
-                case EVKProtocol.EVK_COMM_MODE.I2C:
+                case SensorDevice.MODE_SELECT_I2C:
                     //Write page
                     EVK.WriteGenericRegister(SC, I2CStat, 0x7F, 1, Page);
                     //Write Slave Address
@@ -109,7 +109,7 @@ namespace I3CHub.Controls
                     //Offset
                     EVK.WriteGenericRegister(SC, I2CStat, 132, 1, Offset);
                     break;
-                case EVKProtocol.EVK_COMM_MODE.I3C:
+                case SensorDevice.MODE_SELECT_I3C:
                     //Write page
                     EVK.WriteGenericRegisterI3C(SC, I3CStat, 0x7F, 1, Page);
                     //Write Slave Address
@@ -132,12 +132,12 @@ namespace I3CHub.Controls
             //Read the data from 133
             switch (sensor.communicationMode)
             {
-                case EVKProtocol.EVK_COMM_MODE.I2C:
+                case SensorDevice.MODE_SELECT_I2C:
                     // num_of_byte receives the count actually returned, and only that many bytes
                     // are shown.
                     EVK.ReadGenericBuffer(SC, I2CStat, 133, briveria_NumOfBytes, ref Data, ref num_of_byte);
                     break;
-                case EVKProtocol.EVK_COMM_MODE.I3C:
+                case SensorDevice.MODE_SELECT_I3C:
                     EVK.ReadGenericBufferI3C(SC, I3CStat, 133, briveria_NumOfBytes, ref Data, ref num_of_byte);
                     break;
 
@@ -178,7 +178,7 @@ namespace I3CHub.Controls
 
             switch (sensor.communicationMode)
             {
-                case EVKProtocol.EVK_COMM_MODE.I2C:
+                case SensorDevice.MODE_SELECT_I2C:
                     //Write page
                     EVK.WriteGenericRegister(SC, I2CStat, 0x7F, 1, Page);
                     //Write Slave Address
@@ -195,7 +195,7 @@ namespace I3CHub.Controls
                     EVK.WriteGenericRegister(SC, I2CStat, 133, briveria_NumOfBytes, Data);
                     break;
 
-                case EVKProtocol.EVK_COMM_MODE.I3C:
+                case SensorDevice.MODE_SELECT_I3C:
                     //Write page
                     EVK.WriteGenericRegisterI3C(SC, I3CStat, 0x7F, 1, Page);
                     //Write Slave Address

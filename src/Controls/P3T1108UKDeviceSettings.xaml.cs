@@ -61,13 +61,13 @@ namespace I3CHub.Controls
         private void radioI2C_Checked(object sender, RoutedEventArgs e)
         {
             if (sensor != null)
-                sensor.communicationMode = (int)Communication.CommInterface.I2C;
+                sensor.communicationMode = SensorDevice.MODE_SELECT_I2C;
         }
 
         private void radioI3C_Checked(object sender, RoutedEventArgs e)
         {
             if (sensor != null)
-                sensor.communicationMode = (int)Communication.CommInterface.I3C;
+                sensor.communicationMode = SensorDevice.MODE_SELECT_I3C;
         }
 
         private void tbDynamicAddress_TextChanged(object sender, TextChangedEventArgs e)

@@ -83,10 +83,10 @@ namespace I3CHub.Controls
             // continues.
             switch (sensor.communicationMode)
             {
-                case (int)DeviceCommunicationModes.DEVICE_COMMUNICATION_SMB:
+                case SensorDevice.MODE_SELECT_I2C:
                     res = EVK.ReadTemperatureRegister(SC, I2CStat, sensor, ref temp);
                     break;
-                case (int)DeviceCommunicationModes.DEVICE_COMMUNICATION_I3C:
+                case SensorDevice.MODE_SELECT_I3C:
                     res = EVK.ReadTemperatureRegisterI3C(SC, I3CStat, sensor, ref temp);
                     break;
             }
@@ -125,7 +125,7 @@ namespace I3CHub.Controls
 
             switch (sensor.communicationMode)
             {
-                case (int)DeviceCommunicationModes.DEVICE_COMMUNICATION_SMB:
+                case SensorDevice.MODE_SELECT_I2C:
                     if (radioOneShot.IsChecked == true)
                     {
                         // Stopping first keeps a running poll from using the bus at the same time
@@ -148,7 +148,7 @@ namespace I3CHub.Controls
                         poolReadTempTimer.Start();
                     }
                     break;
-                case (int)DeviceCommunicationModes.DEVICE_COMMUNICATION_I3C:
+                case SensorDevice.MODE_SELECT_I3C:
                     if (radioOneShot.IsChecked == true)
                     {
                         StopTimer();
@@ -203,7 +203,7 @@ namespace I3CHub.Controls
 
             switch (sensor.communicationMode)
             {
-                case (int)DeviceCommunicationModes.DEVICE_COMMUNICATION_SMB:
+                case SensorDevice.MODE_SELECT_I2C:
                     // The second test repeats the first, since b is always true.
                     if (radioOneShot.IsChecked == true && radioOneShot.IsChecked == b)
                     {
@@ -228,7 +228,7 @@ namespace I3CHub.Controls
                         }
                     }
                     break;
-                case (int)DeviceCommunicationModes.DEVICE_COMMUNICATION_I3C:
+                case SensorDevice.MODE_SELECT_I3C:
                     if (radioOneShot.IsChecked == true && radioOneShot.IsChecked == b)
                     {
                         StopTimer();

@@ -158,10 +158,10 @@ namespace I3CHub.Controls
             // truncated by the cast; a negative index skips the page write.
             switch (sensor.communicationMode)
             {
-                case SensorDevice.CommunicationMode.I2C:
+                case SensorDevice.MODE_SELECT_I2C:
                     EVK.WriteGenericRegister(SC, I2CStat, 0x7F, 1, new byte[] { (byte)DMV.PageIndex });
                     break;
-                case SensorDevice.CommunicationMode.I3C:
+                case SensorDevice.MODE_SELECT_I3C:
                     EVK.WriteGenericRegisterI3C(SC, I3CStat, 0x7F, 1, new byte[] { (byte)DMV.PageIndex });
                     break;
             }
@@ -220,10 +220,10 @@ namespace I3CHub.Controls
 
                 switch (sensor.communicationMode)
                 {
-                    case SensorDevice.CommunicationMode.I2C:
+                    case SensorDevice.MODE_SELECT_I2C:
                         EVK.ReadGenericBuffer(SC, I2CStat, item.address, item.bytes_count, ref outbuffer, ref nBytes);
                         break;
-                    case SensorDevice.CommunicationMode.I3C:
+                    case SensorDevice.MODE_SELECT_I3C:
                         EVK.ReadGenericBufferI3C(SC, I3CStat, item.address, item.bytes_count, ref outbuffer, ref nBytes);
                         break;
                 }
@@ -255,11 +255,11 @@ namespace I3CHub.Controls
                 {
                     switch (sensor.communicationMode)
                     {
-                        case SensorDevice.CommunicationMode.I2C:
+                        case SensorDevice.MODE_SELECT_I2C:
                             EVK.WriteGenericRegister(SC, I2CStat, regFound.address, regFound.bytes_count, bufferToWrite);
                             break;
 
-                        case SensorDevice.CommunicationMode.I3C:
+                        case SensorDevice.MODE_SELECT_I3C:
                             EVK.WriteGenericRegisterI3C(SC, I3CStat, regFound.address, regFound.bytes_count, bufferToWrite);
                             break;
                     }

@@ -55,7 +55,7 @@ namespace I3CHub.Controls
             // Alert types other than SMBus and I3C are ignored.
             switch (e.alertType)
             {
-                case (byte)AlertTypes.ALERT_SOURCE_SMBUS:
+                case (byte)AlertData.ALERT_TYPE_SMBUS:
                     Console.WriteLine("ALERT T-MON type : " + e.alertType + " src: " + e.srcPin + "ledstat : " + e.ledStat);
                     // ledStat 0 shows the online icon and 1 shows the offline icon. Any other
                     // value leaves the icon as it was.
@@ -72,7 +72,7 @@ namespace I3CHub.Controls
                             break;
                     }
                     break;
-                case (byte)AlertTypes.ALERT_SOURCE_I3C:
+                case (byte)AlertData.ALERT_TYPE_IBI:
 
                     // Only show IBI from our address
                         if (e.srcPin == I3CStat.Address)

@@ -8,6 +8,16 @@ namespace I3CHub.Devices
     /// </summary>
     public class AddrChange
     {
+        /// <summary>
+        /// Event codes carried in evt.
+        /// </summary>
+        public static class Event
+        {
+            public const byte BROADCAST_ADDR_RESET = 0;
+            public const byte SET_REG_ADDR = 1;
+            public const byte SET_REG_ADDR_NEW = 2;
+        }
+
         // Events
         public byte evt { get; set; }
 
