@@ -543,6 +543,8 @@ namespace I3CHub.Controls
 
         private void regListPageI3C_Loaded(object sender, RoutedEventArgs e)
         {
+            regListPageI3C.SetRegisterSet(RegisterSet.GENRIC_REGISTERS);
+            regListPageI3C.SetDevice(App.getDevice());
 
         }
 

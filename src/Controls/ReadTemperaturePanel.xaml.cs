@@ -159,9 +159,7 @@ namespace I3CHub.Controls
                         byte[] dataBuffer = new byte[10];
 
                         dataBuffer[0] = (byte)DMV.CTBits;
-                        // Unlike the SMBus branch, the interval is not reset here, so the timer
-                        // keeps its last value, which is 500 ms from Load unless another handler
-                        // changed it.
+                        poolReadTempTimer.Interval = DMV.CTBits;
                         stopTimer = false;
                         // Start reading
                         poolReadTempTimer.Start();

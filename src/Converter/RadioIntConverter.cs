@@ -29,8 +29,8 @@ namespace I3CHub.Converter
         /// <returns></returns>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Returns the parameter string for any value, unchecked and unconverted.
-            return parameter;
+            // Only a checked button writes back its parameter, as an int.
+            return value != null && value.Equals(true) ? int.Parse(parameter.ToString()) : Binding.DoNothing;
         }
     }
 }

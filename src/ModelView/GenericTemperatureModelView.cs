@@ -153,15 +153,15 @@ namespace I3CHub.ModelView
                 if ((register & 0x800) != 0x800) // temperature is positive
                 {
                     _sliderValue = (int)register;
-                    // Unlike ComputeByValue, RegisterValue is stored here after the shift, so it
-                    // drops the four low bits.
-                    _registerValue = (int)(register);
+                    // RegisterValue keeps the register form, with the four undefined low bits
+                    // cleared.
+                    _registerValue = (int)(register << 4);
                     _temperatureValue = SliderValue * _coeficient;
                 }
                 else
                 {
                     _sliderValue = (~((int)register >> 0) & 0x7ff) & 0x7ff;
-                    _registerValue = (int)(register );
+                    _registerValue = (int)(register << 4);
                     _temperatureValue = -1 * ((SliderValue + 1) * _coeficient);
                     _sliderValue *= -1;
                 }
