@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using EvkBoard;
 using I3CHub.Communication;
@@ -11,7 +12,7 @@ namespace I3CHub.Tests
     /// The program's serial, protocol and bus objects joined as the main window joins them, on a
     /// stand-in board; it records what the serial layer reports.
     /// </summary>
-    class BoardRig : SerialCommunicationPostCalls
+    class BoardRig : SerialCommunicationPostCalls, IDisposable
     {
         public Board Board;
         public SerialCommunication SC = new SerialCommunication();
@@ -29,6 +30,14 @@ namespace I3CHub.Tests
             SerialCommunication.SerialConfiguration.RtsEnable = false;
             SC.SetPostCallInterface(this);
             SC.InitPort();
+        }
+
+        /// <summary>
+        /// Closes the port, whose reading loop would otherwise keep running.
+        /// </summary>
+        public void Dispose()
+        {
+            SC.Disconnect();
         }
 
         public void UpdateAsyncCommand(byte[] buffer, int len)

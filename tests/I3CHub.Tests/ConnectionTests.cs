@@ -8,7 +8,7 @@ namespace I3CHub.Tests
         [Fact]
         public void ConnectsAndDisconnects()
         {
-            BoardRig rig = new BoardRig(0x48);
+            using BoardRig rig = new BoardRig(0x48);
             Assert.True(rig.SC.GetPortStatus());
             rig.SC.Disconnect();
             Assert.False(rig.SC.GetPortStatus());

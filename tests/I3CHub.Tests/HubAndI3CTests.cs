@@ -26,7 +26,7 @@ namespace I3CHub.Tests
         [Fact]
         public void GetPidAnswersSixBytesAndAScriptLineLeavesTheBusIdle()
         {
-            BoardRig rig = new BoardRig(0x48);
+            using BoardRig rig = new BoardRig(0x48);
             AnswData answer = null;
             rig.EVK.I3CCommandResponse += (s, e) => answer = e;
             Assert.True(rig.EVK.WriteGenericBufferI3C(rig.SC, rig.I3CStat, 7, 2, new byte[] { 0x48, 0x30 }));
@@ -53,7 +53,7 @@ namespace I3CHub.Tests
         [Fact]
         public void TargetPortBitsChangeAloneAndTheAgentBufferReads()
         {
-            BoardRig rig = new BoardRig(0x70);
+            using BoardRig rig = new BoardRig(0x70);
             byte[] memory = rig.Board.Targets[0].Memory;
             SensorDevice hub = new SensorDevice(0, 0x70, 0x30);
             rig.I2CStat.Address = 0x70;

@@ -35,7 +35,7 @@ namespace I3CHub.Tests
             Assert.Equal(-1, EVKProtocol.UnpackCommand(packed, len, ref payload, ref type, ref boardError));
             Assert.Equal(-1, EVKProtocol.UnpackCommand(packed, 4, ref payload, ref type, ref boardError));
 
-            BoardRig rig = new BoardRig(0x48);
+            using BoardRig rig = new BoardRig(0x48);
             rig.I2CStat.Address = 0x49;
             uint value = 0;
             Assert.False(rig.EVK.ReadGenericRegister(rig.SC, rig.I2CStat, 0, 2, ref value));
@@ -46,7 +46,7 @@ namespace I3CHub.Tests
         [Fact]
         public void PushedAlertReachesTheSinkAndTheRequestStillAnswers()
         {
-            BoardRig rig = new BoardRig(0x48);
+            using BoardRig rig = new BoardRig(0x48);
             Target target = rig.Board.Targets[0];
             target.Memory[0] = 0x1F; // TEMP 31 °C above T_HIGH 30 °C
             target.Memory[3] = 0x1E;

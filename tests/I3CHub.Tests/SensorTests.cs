@@ -31,7 +31,7 @@ namespace I3CHub.Tests
         [Fact]
         public void SwitchesToI3CByDynamicAddressAndBackAfterReset()
         {
-            BoardRig rig = new BoardRig(0x48);
+            using BoardRig rig = new BoardRig(0x48);
             rig.Board.Targets[0].Memory[3] = 0x1E;
             SensorDevice sensor = new SensorDevice(0, 0x48, 0x30);
             rig.I3CStat.Address = sensor.DynamicI3CAddress;
@@ -48,7 +48,7 @@ namespace I3CHub.Tests
         [Fact]
         public void TemperatureReadsInDegreesWithItsAddress()
         {
-            BoardRig rig = new BoardRig(0x48);
+            using BoardRig rig = new BoardRig(0x48);
             SensorDevice sensor = new SensorDevice(0, 0x48, 0x30);
             sensor.initType(SensorDevice.TYPE_P3T1175);
             rig.I2CStat.Address = 0x48;
@@ -66,7 +66,7 @@ namespace I3CHub.Tests
         [Fact]
         public void ThresholdIsWrittenAndReadBack()
         {
-            BoardRig rig = new BoardRig(0x48);
+            using BoardRig rig = new BoardRig(0x48);
             SensorDevice sensor = new SensorDevice(0, 0x48, 0x30);
             sensor.initType(SensorDevice.TYPE_P3T1175);
             SensorRegister tHigh = sensor.getTHIGHRegister();
@@ -116,7 +116,7 @@ namespace I3CHub.Tests
             Assert.Equal("0xE5", dmv.ConfRegisterHex);
             Assert.Equal(1, dmv.RegisterBitsCollection[7].bit);
 
-            BoardRig rig = new BoardRig(0x48);
+            using BoardRig rig = new BoardRig(0x48);
             SensorDevice sensor = new SensorDevice(0, 0x48, 0x30);
             sensor.initType(SensorDevice.TYPE_P3T1175);
             SensorRegister conf = sensor.getConfigurationRegister();
