@@ -93,7 +93,7 @@ namespace I3CHub
                 ports.Children.Add(new P3H2840ModeConfigurator() { TpId = tp });
                 ports.Children.Add(new P3H2840TPIOMode() { TpId = tp });
                 ports.Children.Add(new P3H2840TPSMBusAgentMode() { TpId = tp });
-                panelTargetPorts.Children.Add(new GroupBox() { Header = "TP" + tp, Content = ports });
+                tabsTargetPorts.Items.Add(new TabItem() { Header = "TP" + tp, Content = ports });
             }
 
             RefreshDevice();
@@ -132,7 +132,7 @@ namespace I3CHub
             p3t1108ukConfiguration.Visibility = ShownIf(sensor.Type == SensorDevice.TYPE_P3T1108UK);
             p3t1175Configuration.Visibility = ShownIf(sensor.Type == SensorDevice.TYPE_P3T1175);
             p3t1035Configuration.Visibility = ShownIf(sensor.Type == SensorDevice.TYPE_P3T1035UK || sensor.Type == SensorDevice.TYPE_P3T2030UK);
-            tabTemperature.Visibility = ShownIf(!hub);
+            tabTemperature.Visibility = ShownIf(sensor.Type >= SensorDevice.TYPE_P3T1175 && sensor.Type <= SensorDevice.TYPE_P3T2030UK);
             tabRegisters.Visibility = tabTargetPorts.Visibility = tabSMBusBuffers.Visibility = ShownIf(hub);
         }
 

@@ -20,7 +20,7 @@ namespace I3CHub.Controls
         public event EventHandler<int> SettingsUpdated;
 
         /// <summary>
-        /// Null until SetDevice; handlers that reach sensor without a check (the D3 address list)
+        /// Null until SetDevice; handlers that reach sensor without a check (the address lists)
         /// will throw before then.
         /// </summary>
         private Devices.SensorDevice sensor;
@@ -132,22 +132,34 @@ namespace I3CHub.Controls
         #region ListChanged
         private void comboBoxSlaveAddressListD1_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // Reads SelectedAddressD2, not D1, so this depends on both being kept equal as
-            // RefreshDevice does.
-            I2CStat.Address = (byte)DMV.SelectedAddressD2;
+            SelectStaticAddress(DMV.SelectedAddressD1);
         }
 
-
+        private void comboBoxSlaveAddressListD2_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            SelectStaticAddress(DMV.SelectedAddressD2);
+        }
 
         private void comboBoxSlaveAddressListD3_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            I2CStat.Address = (byte)DMV.SelectedAddressD3;
+            SelectStaticAddress(DMV.SelectedAddressD3);
+        }
+
+        private void comboBoxSlaveAddressListD4_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            SelectStaticAddress(DMV.SelectedAddressD4);
+        }
+
+        private void SelectStaticAddress(int _address)
+        {
+            I2CStat.Address = (byte)_address;
+            // RefreshDevice writes this address to every list, whose handlers then stop here.
+            if (sensor.DeviceAddress == I2CStat.Address)
+                return;
             // Order matters: the address goes to the sensor before RefreshDevice, which reads it
             // back from sensor.DeviceAddress.
             this.StaticAddress = I2CStat.Address;            //shall refresh device
             sensor.DeviceAddress = this.StaticAddress;
-            // RefreshDevice writes DMV.SelectedAddressD3 again; this is the same value, so it does
-            // not change the selection.
             this.RefreshDevice();
             DMV.updateDevices(sensor, sensor);
         }
@@ -204,6 +216,17 @@ namespace I3CHub.Controls
             }
 
 
+        }
+
+        private void setDynamicAddr_Click(object sender, RoutedEventArgs e)
+        {
+            byte result = 0xFF;
+            // Invalid text changes nothing, as in tbDynamicAddress_TextChanged.
+            if (GeneralConfigurations.HexToByte(tbDynamicAddress.Text, ref result))
+            {
+                sensor.DynamicI3CAddress = result;
+                OnSettingsUpdated(Devices.DeviceEvents.EVT_SETTINGS_SET_I3C_ADDR);
+            }
         }
 
         private void tbDynamicAddress_TextChanged(object sender, TextChangedEventArgs e)

@@ -36,6 +36,7 @@ namespace I3CHub.Controls
             App.SensorUpdateSubsribe(this);
             this.DataContext = this.DMV;
             InitializeComponent();
+            cmbSpeed.SelectedIndex = 0;
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
@@ -79,7 +80,7 @@ namespace I3CHub.Controls
 
             byte[] Speed = new byte[1] { 0x01 };           
             // Bit 0 is always set on reads and the speed key sits from bit 1 up, e.g. key 2 gives
-            // 0x01 + 0x04 = 0x05. SelectedIndex of -1 throws here.
+            // 0x01 + 0x04 = 0x05.
             Speed[0] += (byte)(((byte)DMV.SpeedFrequencies[this.cmbSpeed.SelectedIndex].Key) << 1);
             byte briveria_Offset = 0;
             byte briveria_NumOfBytes = 0;

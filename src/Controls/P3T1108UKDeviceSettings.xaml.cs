@@ -55,6 +55,8 @@ namespace I3CHub.Controls
             {
                 // The model value is truncated to a byte before it becomes the I2C address.
                 I2CStat.Address = (byte)DMV.SelectedAddressD1;
+                if (sensor != null)
+                    sensor.DeviceAddress = I2CStat.Address;
             }
         }
 

@@ -55,6 +55,8 @@ namespace I3CHub.Controls
         {
             // This control takes its address from SelectedAddressD2, truncated to a byte.
             I2CStat.Address = (byte)DMV.SelectedAddressD2;
+            if (sensor != null)
+                sensor.DeviceAddress = I2CStat.Address;
         }
 
         private void radioI2C_Checked(object sender, RoutedEventArgs e)

@@ -1,6 +1,7 @@
 // Stand-in for the EVK evaluation board, not the real device: it opens a pseudo-terminal, prints
-// its path and serves EVKProtocol frames on it. Each I2C target named at start has a 256-byte
-// register memory, an optional I3C dynamic address and its characteristic bytes.
+// its path and serves EVKProtocol frames on it. Each I2C target named at start keeps a value per
+// register (0x80 and up banked by register 0x7F), an optional I3C dynamic address and its
+// characteristic bytes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,7 +14,7 @@ namespace EvkBoard
     {
         public byte StaticAddress;
         public byte DynamicAddress; // 0 while none is assigned
-        public byte[] Memory = new byte[256];
+        public Dictionary<int, byte[]> Registers = new Dictionary<int, byte[]>();
         public byte[] Bcr = { 0x06 };
         public byte[] Pid = new byte[6];
         public byte[] Status = new byte[2];
@@ -26,9 +27,36 @@ namespace EvkBoard
             Pid[5] = _staticAddress;
         }
 
+        /// <summary>
+        /// Registers 0x80 and up sit in the bank last written to register 0x7F.
+        /// </summary>
+        int Key(int _register)
+        {
+            return _register < 0x80 ? _register : (Read(0x7F, 1)[0] << 8) | _register;
+        }
+
+        /// <summary>
+        /// The register's value cut or filled with zeros to the count.
+        /// </summary>
+        public byte[] Read(int _register, int _count)
+        {
+            byte[] value = new byte[_count];
+            if (Registers.TryGetValue(Key(_register), out byte[] stored))
+            {
+                Array.Copy(stored, value, Math.Min(stored.Length, _count));
+            }
+            return value;
+        }
+
+        public void Write(int _register, params byte[] _value)
+        {
+            Registers[Key(_register)] = _value;
+        }
+
         short Word(int _register)
         {
-            return (short)((Memory[_register] << 8) | Memory[_register + 1]);
+            byte[] value = Read(_register, 2);
+            return (short)((value[0] << 8) | value[1]);
         }
 
         /// <summary>
@@ -166,12 +194,9 @@ namespace EvkBoard
                     }
                     if (_cmd % 2 == 1)
                     {
-                        return Enumerable.Range(_args[1], _args[2]).Select(r => target.Memory[r & 0xFF]).ToArray();
+                        return target.Read(_args[1], _args[2]);
                     }
-                    for (int i = 0; i < _args[2] && 3 + i < _args.Length; i++)
-                    {
-                        target.Memory[(_args[1] + i) & 0xFF] = _args[3 + i];
-                    }
+                    target.Write(_args[1], _args.Skip(3).Take(_args[2]).ToArray());
                     return ok;
                 case 6:
                     Targets.ForEach(t => t.DynamicAddress = 0);

@@ -39,7 +39,7 @@ namespace I3CHub.Tests
             // A script line as the panel runs it, between its two states.
             byte[] line = new byte[150];
             byte[] output = new byte[150];
-            rig.Board.Targets[0].Memory[4] = 0x5A;
+            rig.Board.Targets[0].Write(4, 0x5A);
             rig.I3CStat.SetState(I3C.State.DYN_ADDRESSING_DONE);
             int len = GeneralConfigurations.HexStringtoByteArray("03 30 04 01", ref line);
             Assert.Equal(1, rig.EVK.SendReceiveDataSync(rig.SC, line, len, ref output));
@@ -54,25 +54,24 @@ namespace I3CHub.Tests
         public void TargetPortBitsChangeAloneAndTheAgentBufferReads()
         {
             using BoardRig rig = new BoardRig(0x70);
-            byte[] memory = rig.Board.Targets[0].Memory;
+            EvkBoard.Target target = rig.Board.Targets[0];
             SensorDevice hub = new SensorDevice(0, 0x70, 0x30);
             rig.I2CStat.Address = 0x70;
-            memory[18] = 0x81;
+            target.Write(18, 0x81);
 
             rig.EVK.SwitchBit(rig.SC, hub, rig.I2CStat, rig.I3CStat, 18, 2, true);
-            Assert.Equal(0x85, memory[18]);
+            Assert.Equal(0x85, target.Read(18, 1)[0]);
             bool bit = false;
             rig.EVK.ReadBit(rig.SC, hub, rig.I2CStat, rig.I3CStat, 18, 2, ref bit);
             Assert.True(bit);
 
             Assert.True(rig.EVK.SetBitGroup(rig.SC, hub, rig.I2CStat, rig.I3CStat, 18, 4, 6, 0x5));
-            Assert.Equal(0xD5, memory[18]);
+            Assert.Equal(0xD5, target.Read(18, 1)[0]);
             byte group = 0;
             Assert.True(rig.EVK.ReadBitGroup(rig.SC, hub, rig.I2CStat, rig.I3CStat, 18, 4, 6, ref group));
             Assert.Equal(0x5, group);
 
-            memory[133] = 0x11;
-            memory[134] = 0x22;
+            target.Write(133, 0x11, 0x22);
             byte[] data = new byte[150];
             int count = 0;
             Assert.True(rig.EVK.ReadGenericBuffer(rig.SC, rig.I2CStat, 133, 2, ref data, ref count));

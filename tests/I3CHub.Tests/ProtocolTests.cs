@@ -48,8 +48,8 @@ namespace I3CHub.Tests
         {
             using BoardRig rig = new BoardRig(0x48);
             Target target = rig.Board.Targets[0];
-            target.Memory[0] = 0x1F; // TEMP 31 °C above T_HIGH 30 °C
-            target.Memory[3] = 0x1E;
+            target.Write(0, 0x1F, 0x00); // TEMP 31 °C above T_HIGH 30 °C
+            target.Write(3, 0x1E, 0x00);
             SensorDevice sensor = new SensorDevice(0, 0x48, 0x30);
             sensor.initType(SensorDevice.TYPE_P3T1175);
             rig.I2CStat.Address = 0x48;
@@ -61,9 +61,9 @@ namespace I3CHub.Tests
             Assert.Equal(new byte[] { EVKCommands.EVK_PUSH_SMBPIN13, AlertData.LED_ON }, pushed[2..4]);
 
             // Below the threshold and above again, now with a dynamic address: an IBI from it.
-            target.Memory[0] = 0x10;
+            target.Write(0, 0x10, 0x00);
             Assert.True(rig.EVK.ReadTemperatureRegister(rig.SC, rig.I2CStat, sensor, ref temp));
-            target.Memory[0] = 0x1F;
+            target.Write(0, 0x1F, 0x00);
             target.DynamicAddress = 0x30;
             Assert.True(rig.EVK.ReadTemperatureRegister(rig.SC, rig.I2CStat, sensor, ref temp));
             Assert.Equal(new byte[] { EVKCommands.EVK_PUSH_SMBIBI, 0x30 }, rig.Pushed[1][2..4]);

@@ -32,7 +32,7 @@ namespace I3CHub.Tests
         public void SwitchesToI3CByDynamicAddressAndBackAfterReset()
         {
             using BoardRig rig = new BoardRig(0x48);
-            rig.Board.Targets[0].Memory[3] = 0x1E;
+            rig.Board.Targets[0].Write(3, 0x1E);
             SensorDevice sensor = new SensorDevice(0, 0x48, 0x30);
             rig.I3CStat.Address = sensor.DynamicI3CAddress;
             uint value = 0;
@@ -54,7 +54,7 @@ namespace I3CHub.Tests
             rig.I2CStat.Address = 0x48;
             TemperatureData reported = null;
             rig.EVK.ReadTemperatureResponse += (s, e) => reported = e;
-            rig.Board.Targets[0].Memory[0] = 0x19;
+            rig.Board.Targets[0].Write(0, 0x19, 0x00);
 
             uint temp = 0;
             Assert.True(rig.EVK.ReadTemperatureRegister(rig.SC, rig.I2CStat, sensor, ref temp));
@@ -77,6 +77,9 @@ namespace I3CHub.Tests
             // As the register control writes it: high byte first.
             byte[] data = { (byte)(dmv.RegisterValue >> 8), (byte)dmv.RegisterValue };
             Assert.True(rig.EVK.WriteGenericRegister(rig.SC, rig.I2CStat, tHigh.address, tHigh.bytes_count, data));
+            // T_LOW, the register below, written next leaves T_HIGH as it was.
+            SensorRegister tLow = sensor.getTLOWRegister();
+            Assert.True(rig.EVK.WriteGenericRegister(rig.SC, rig.I2CStat, tLow.address, tLow.bytes_count, new byte[] { 0x19, 0x00 }));
             uint value = 0;
             Assert.True(rig.EVK.ReadGenericRegister(rig.SC, rig.I2CStat, tHigh.address, tHigh.bytes_count, ref value));
             Assert.Equal(0xFFE0u, value);
