@@ -54,15 +54,8 @@ namespace I3CHub
         }
         public static int HexStringtoByteArray(String _stringHex, ref Byte [] result)
         {
-            // Only the first "0x" is skipped, so "0x12 0x34" keeps the second prefix and that pair
-            // parses as zero.
-            int indexHd = _stringHex.IndexOf(HexPrefix);
-            if (indexHd >= 0)
-                indexHd += 2;
-            else
-                indexHd = 0;
-
-            String rev = _stringHex.Substring(indexHd).Replace(" ", "");
+            // Every "0x" is dropped, so "0x12 0x34" gives 0x12, 0x34.
+            String rev = _stringHex.Replace(HexPrefix, "").Replace(" ", "");
             rev = Regex.Replace(rev, @"\s+", "");
 
             // Odd digit counts are padded on the left, so "ABC" becomes 0x0A, 0xBC and the
@@ -77,11 +70,11 @@ namespace I3CHub
                     lengtoParse = 1;
                 
                 uint temp;
-                // A pair that is not valid hex stores zero instead of failing; result must hold at
+                // A pair that is not valid hex fails the whole text with 0; result must hold at
                 // least half the digit count.
                 if (!UInt32.TryParse(rev.Substring(2*i, lengtoParse), NumberStyles.HexNumber, CultureInfo.CurrentCulture, out temp))
                 {
-                    result[i] = 0;
+                    return 0;
                 }
                 else
                 {

@@ -23,8 +23,8 @@ namespace I3CHub.Communication
         private const int ERR_CODE_TIMEOUT = -1;
 
         /// <summary>
-        /// These are static and shared across instances. ErrMsg is last-writer-wins and is read
-        /// after the lock is released, so a concurrent transaction can overwrite it.
+        /// These are static and shared across instances. ErrMsg is last-writer-wins, so a
+        /// transaction copies it before it releases the lock.
         /// </summary>
         private static int ErrCode = 0;
         private static string ErrMsg = "No error";
@@ -92,6 +92,7 @@ namespace I3CHub.Communication
 
             bool isMutex = true;
             bool lockTakenOurs = false;
+            string errMsg = "";
             try
             {
                 // The lock is static, so every instance and every port share one transaction at a
@@ -134,7 +135,7 @@ namespace I3CHub.Communication
                 else
                 {
                     Log("!!!!!!!!!!!!!!!!!!!!Transmission Busy !!!!!!!!!!!!!!!!!!!!!!!!!!!!");
-                    ErrMsg = "Transmision Busy";
+                    errMsg = "Transmision Busy";
                     isMutex = false;
                 }
             }
@@ -143,6 +144,7 @@ namespace I3CHub.Communication
                 // Only release the lock if we took it.
                 if (lockTakenOurs)
                 {
+                    errMsg = ErrMsg;
                     System.Threading.Monitor.Exit(isBusy);
                     Log("==========>>>>FREED");
                 }
@@ -198,11 +200,11 @@ namespace I3CHub.Communication
 
             if (isMutex == false)
             {
-                SC.SCUI.UpdateCommandAnswer(GeneralConfigurations.ByteToHex(bufRTM, bufRTMlenIn) + "Serial Error ! " + ErrMsg);
+                SC.SCUI.UpdateCommandAnswer(GeneralConfigurations.ByteToHex(bufRTM, bufRTMlenIn) + "Serial Error ! " + errMsg);
 
                 // Only this error text causes a disconnect. Other serial errors leave the port
                 // open.
-                if (ErrMsg.Contains("semaphore_disabled"))
+                if (errMsg.Contains("semaphore_disabled"))
                 {
                     SC.Disconnect();
 
@@ -213,11 +215,11 @@ namespace I3CHub.Communication
             }
             else
             {
-                // A non-positive result means UnpackCommand failed, and ErrMsg holds its reason.
+                // A non-positive result means UnpackCommand failed, and errMsg holds its reason.
                 // This path falls through to return -1.
                 if (buffersolvedlen <= 0)
                 {
-                    SC.SCUI.UpdateCommandAnswer(GeneralConfigurations.ByteToHex(bufRTM, bufRTMlenIn) + "Syntax/CRC Error ! " + ErrMsg);
+                    SC.SCUI.UpdateCommandAnswer(GeneralConfigurations.ByteToHex(bufRTM, bufRTMlenIn) + "Syntax/CRC Error ! " + errMsg);
                 }
                 else
                 {
@@ -228,7 +230,7 @@ namespace I3CHub.Communication
                     // and returns -1, so every Read/Write helper reports failure.
                     if (bfError == true)
                     {
-                        SC.SCUI.UpdateCommandAnswer(GeneralConfigurations.ByteToHex(bufRTM, bufRTMlenIn) + "ANSW :" + GeneralConfigurations.ByteToHex(answer, buffersolvedlen) + " Type : " + commandtype.ToString("X2") + " BRDERR : " + bfErrorstr + " ASCII : " + Encoding.UTF8.GetString(answer));
+                        SC.SCUI.UpdateCommandAnswer(GeneralConfigurations.ByteToHex(bufRTM, bufRTMlenIn) + "ANSW :" + GeneralConfigurations.ByteToHex(answer, buffersolvedlen) + " Type : " + commandtype.ToString("X2") + " BRDERR : " + bfErrorstr + " ASCII : " + Encoding.UTF8.GetString(answer, 0, buffersolvedlen));
                     }
                     else
                     {
@@ -239,7 +241,7 @@ namespace I3CHub.Communication
                             case 0x02:
                             case 0x04:
                             case 0x12:
-                                SC.SCUI.UpdateCommandAnswer(GeneralConfigurations.ByteToHex(bufRTM, bufRTMlenIn) + " Msg: " + GeneralConfigurations.ByteToHex(answer, buffersolvedlen) + " Type : " + commandtype.ToString("X2") + " BRDERR : " + bfErrorstr + " ASCII : " + Encoding.UTF8.GetString(answer));
+                                SC.SCUI.UpdateCommandAnswer(GeneralConfigurations.ByteToHex(bufRTM, bufRTMlenIn) + " Msg: " + GeneralConfigurations.ByteToHex(answer, buffersolvedlen) + " Type : " + commandtype.ToString("X2") + " BRDERR : " + bfErrorstr + " ASCII : " + Encoding.UTF8.GetString(answer, 0, buffersolvedlen));
 
                                 break;
                             default:
@@ -981,9 +983,10 @@ namespace I3CHub.Communication
 
             if (sensor.getConfigurationRegister() != null)
             {
-                // The read result is ignored, so this returns true with conf set to 0 when the
-                // read fails.
-                ReadGenericRegister(SC, I2CStat, sensor.getConfigurationRegister().address, sensor.getConfigurationRegister().bytes_count, ref _conf);
+                if (!ReadGenericRegister(SC, I2CStat, sensor.getConfigurationRegister().address, sensor.getConfigurationRegister().bytes_count, ref _conf))
+                {
+                    return false;
+                }
                 Log("TEMP REGISTER : " + _conf);
                 conf = _conf;
                 return true;
@@ -1378,8 +1381,11 @@ namespace I3CHub.Communication
                 {
                     case SensorDevice.MODE_SELECT_I2C:
                         // This is a read-modify-write, so other bits in the register are kept. If
-                        // the read fails, val stays 0 and every other bit is written back cleared.
-                        ReadGenericRegister(SC, I2CStat, (byte)(reg_addr), 1, ref val);
+                        // the read fails, nothing is written.
+                        if (!ReadGenericRegister(SC, I2CStat, (byte)(reg_addr), 1, ref val))
+                        {
+                            return;
+                        }
                         temp_val = (byte)val;
                         if (bitval == 1)
                         {
@@ -1394,7 +1400,10 @@ namespace I3CHub.Communication
 
                         return;
                     case SensorDevice.MODE_SELECT_I3C:
-                        ReadGenericRegisterI3C(SC, I3CStat, (byte)(reg_addr), 1, ref val);
+                        if (!ReadGenericRegisterI3C(SC, I3CStat, (byte)(reg_addr), 1, ref val))
+                        {
+                            return;
+                        }
                         temp_val = (byte)val;
                         if (bitval == 1)
                         {
@@ -1480,17 +1489,23 @@ namespace I3CHub.Communication
                 switch (sensor.communicationMode)
                 {
                     case SensorDevice.MODE_SELECT_I2C:
-                        ReadGenericRegister(SC, I2CStat, (byte)(reg_addr), 1, ref val);
+                        if (!ReadGenericRegister(SC, I2CStat, (byte)(reg_addr), 1, ref val))
+                        {
+                            return false;
+                        }
                         temp_val = (byte)val;
                         // This clears the group's bits in the current value and keeps the rest
-                        // before merging. A failed read makes the kept bits 0.
+                        // before merging.
                         temp_val &= (byte)(~mask_val);
                         reg_val[0] = (byte)(setval | temp_val);
 
                         return WriteGenericRegister(SC, I2CStat, (byte)(reg_addr + 0), 1, reg_val);
 
                     case SensorDevice.MODE_SELECT_I3C:
-                        ReadGenericRegisterI3C(SC, I3CStat, (byte)(reg_addr), 1, ref val);
+                        if (!ReadGenericRegisterI3C(SC, I3CStat, (byte)(reg_addr), 1, ref val))
+                        {
+                            return false;
+                        }
                         temp_val = (byte)val;
                         temp_val &= (byte)(~mask_val);
                         reg_val[0] = (byte)(setval | temp_val);
@@ -1616,6 +1631,7 @@ namespace I3CHub.Communication
             byte addr = _addr;
             int buflenghtbytes_count = 3;
             int bufferlenIn = 0;
+            bool bStatus = false;
 
             // A read is capped at 128 bytes and split into at most two transfers of up to 64
             // bytes. A request for 100 bytes becomes 64 bytes at addr and 36 bytes at addr + 64.
@@ -1647,13 +1663,17 @@ namespace I3CHub.Communication
             switch (sensor.communicationMode)
             {
                 case SensorDevice.MODE_SELECT_I2C:
-                    // Commands 1 (I2C) and 3 (I3C) request an SRAM read. The reply length is not
-                    // checked, and the count copied is always the count that was requested.
-                    WriteGenericBufferI2CEx(SC, I2CStat, 1, buflenghtbytes_count, outBuffer, htonsData, ref bufferlenIn);
+                    // Commands 1 (I2C) and 3 (I3C) request an SRAM read. A failed transfer or a
+                    // reply shorter than the count requested returns -1.
+                    bStatus = WriteGenericBufferI2CEx(SC, I2CStat, 1, buflenghtbytes_count, outBuffer, htonsData, ref bufferlenIn);
                     break;
                 case SensorDevice.MODE_SELECT_I3C:
-                    WriteGenericBufferI3CEx(SC, I3CStat, 3, buflenghtbytes_count, outBuffer, htonsData, ref bufferlenIn);
+                    bStatus = WriteGenericBufferI3CEx(SC, I3CStat, 3, buflenghtbytes_count, outBuffer, htonsData, ref bufferlenIn);
                     break;
+            }
+            if (!bStatus || bufferlenIn < chunk1len)
+            {
+                return -1;
             }
             Array.Copy(htonsData, _recvArray, chunk1len);
 
@@ -1665,23 +1685,28 @@ namespace I3CHub.Communication
                 switch (sensor.communicationMode)
                 {
                     case SensorDevice.MODE_SELECT_I2C:
-                        WriteGenericBufferI2CEx(SC, I2CStat, 1, buflenghtbytes_count, outBuffer, htonsData2, ref bufferlenIn);
+                        bStatus = WriteGenericBufferI2CEx(SC, I2CStat, 1, buflenghtbytes_count, outBuffer, htonsData2, ref bufferlenIn);
                         break;
                     case SensorDevice.MODE_SELECT_I3C:
-                        WriteGenericBufferI3CEx(SC, I3CStat, 3, buflenghtbytes_count, outBuffer, htonsData2, ref bufferlenIn);
+                        bStatus = WriteGenericBufferI3CEx(SC, I3CStat, 3, buflenghtbytes_count, outBuffer, htonsData2, ref bufferlenIn);
                         break;
+                }
+                if (!bStatus || bufferlenIn < chunk2len)
+                {
+                    return -1;
                 }
 
                 Array.Copy(htonsData2, 0, _recvArray, chunk1len, chunk2len);
 
             }
 
-            // This returns the count requested after the cap, not what the device returned.
+            // Past the checks above, every byte requested after the cap has been received.
             return chunk1len + chunk2len;
         }
 
-        internal void WriteSRAM(SerialCommunication SC, SensorDevice sensor, I2C I2CStat, I3C I3CStat, byte _addr, byte _datalen, byte[] _dataArray)
+        internal bool WriteSRAM(SerialCommunication SC, SensorDevice sensor, I2C I2CStat, I3C I3CStat, byte _addr, byte _datalen, byte[] _dataArray)
         {
+            bool bStatus = true;
 
             byte[] outBuffer = new byte[150];
             byte[] htonsData = new byte[150];
@@ -1737,10 +1762,10 @@ namespace I3CHub.Communication
             switch (sensor.communicationMode)
             {
                 case SensorDevice.MODE_SELECT_I2C:
-                    WriteGenericBufferI2CEx(SC, I2CStat, 2, buflenghtbytes_count, outBuffer, htonsData, ref bufferlen1);
+                    bStatus &= WriteGenericBufferI2CEx(SC, I2CStat, 2, buflenghtbytes_count, outBuffer, htonsData, ref bufferlen1);
                     break;
                 case SensorDevice.MODE_SELECT_I3C:
-                    WriteGenericBufferI3CEx(SC, I3CStat, 4, buflenghtbytes_count, outBuffer, htonsData, ref bufferlen1);
+                    bStatus &= WriteGenericBufferI3CEx(SC, I3CStat, 4, buflenghtbytes_count, outBuffer, htonsData, ref bufferlen1);
                     break;
             }
 
@@ -1755,10 +1780,10 @@ namespace I3CHub.Communication
                 switch (sensor.communicationMode)
                 {
                     case SensorDevice.MODE_SELECT_I2C:
-                        WriteGenericBufferI2CEx(SC, I2CStat, 2, buflenghtbytes_count, outBuffer, htonsData, ref bufferlen1);
+                        bStatus &= WriteGenericBufferI2CEx(SC, I2CStat, 2, buflenghtbytes_count, outBuffer, htonsData, ref bufferlen1);
                         break;
                     case SensorDevice.MODE_SELECT_I3C:
-                        WriteGenericBufferI3CEx(SC, I3CStat, 4, buflenghtbytes_count, outBuffer, htonsData, ref bufferlen1);
+                        bStatus &= WriteGenericBufferI3CEx(SC, I3CStat, 4, buflenghtbytes_count, outBuffer, htonsData, ref bufferlen1);
                         break;
                 }
             }
@@ -1773,13 +1798,14 @@ namespace I3CHub.Communication
                 switch (sensor.communicationMode)
                 {
                     case SensorDevice.MODE_SELECT_I2C:
-                        WriteGenericBufferI2CEx(SC, I2CStat, 2, buflenghtbytes_count, outBuffer, htonsData, ref bufferlen1);
+                        bStatus &= WriteGenericBufferI2CEx(SC, I2CStat, 2, buflenghtbytes_count, outBuffer, htonsData, ref bufferlen1);
                         break;
                     case SensorDevice.MODE_SELECT_I3C:
-                        WriteGenericBufferI3CEx(SC, I3CStat, 4, buflenghtbytes_count, outBuffer, htonsData, ref bufferlen1);
+                        bStatus &= WriteGenericBufferI3CEx(SC, I3CStat, 4, buflenghtbytes_count, outBuffer, htonsData, ref bufferlen1);
                         break;
                 }
             }
+            return bStatus;
         }
     }
 }

@@ -105,6 +105,7 @@ namespace I3CHub.Communication
         public void InitPort()
         {
             if (SerialConfiguration.PortName == null) return;
+            if (_serialPort != null) _serialPort.Close();
             _serialPort = new SerialPort();
 
             _serialPort.PortName = SerialConfiguration.PortName;
@@ -467,20 +468,20 @@ namespace I3CHub.Communication
             Thread.Sleep(200);
 
             int received = 0;
-            while (SerialObj.BytesToRead > 0)
+            while (SerialObj.BytesToRead > 0 && received < MAX_RECEIVE_STRING)
             {
-                cnt = SerialObj.BytesToRead;
-                // Each pass writes to offset 0, so a reply that comes in over several passes keeps
-                // only its last piece while received counts all of them.
-                SerialObj.Read(inbyteString, 0, cnt);
+                cnt = Math.Min(SerialObj.BytesToRead, MAX_RECEIVE_STRING - received);
+                // Each pass appends after the bytes already read, so a reply that comes in over
+                // several passes is kept whole, up to MAX_RECEIVE_STRING bytes.
+                SerialObj.Read(inbyteString, received, cnt);
                 if (inbyteString.Length != 0)
                 {
-                    received += cnt;
-                    for (int i = 0; i < cnt; i++)
+                    for (int i = received; i < received + cnt; i++)
                     {
                         t = t + inbyteString[i].ToString("X2") + " ";
                         t1 = t1 + inbyteString[i] + " ";
                     }
+                    received += cnt;
                 }
             }
 
@@ -496,7 +497,7 @@ namespace I3CHub.Communication
             {
                 SCUI.UpdateCommandAnswer(GeneralConfigurations.ByteToHex(inbyteString, received) + " Msg: " +
                     GeneralConfigurations.ByteToHex(recvData, retLen) + " CType: " + CType.ToString("X2")
-                    + " CRC OK ASCII : " + System.Text.Encoding.UTF8.GetString(recvData));
+                    + " CRC OK ASCII : " + System.Text.Encoding.UTF8.GetString(recvData, 0, retLen));
                 
             }
             else

@@ -507,7 +507,7 @@ namespace I3CHub.Controls
                     //signifies a text string 
                     if (input[0] == 0x08)
                     {
-                        answerList.Add(new ExecLine(item, GeneralConfigurations.ByteToHex(output, rx_cnt) + " " + Encoding.UTF8.GetString(output)));
+                        answerList.Add(new ExecLine(item, GeneralConfigurations.ByteToHex(output, rx_cnt) + " " + Encoding.UTF8.GetString(output, 0, Math.Max(rx_cnt, 0))));
                     }
                     else
                     {

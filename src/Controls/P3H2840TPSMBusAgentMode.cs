@@ -172,6 +172,11 @@ namespace I3CHub.Controls
             byte[] Data = new byte[MAX_DATA];
             GeneralConfigurations.HexToByte(this.txtOffset.Text, ref briveria_Offset);
             GeneralConfigurations.HexToByte(this.txtNumberOfBytes.Text, ref briveria_NumOfBytes);
+            // The register write frame holds four header bytes and the data in 150 bytes.
+            if (briveria_NumOfBytes > MAX_DATA - 4)
+            {
+                return;
+            }
             // Hex text in txtData fills the buffer. Bytes beyond the parsed text stay 0.
             GeneralConfigurations.HexStringtoByteArray(this.txtData.Text, ref Data);
             byte[] Offset = new byte[1] { briveria_Offset };

@@ -61,20 +61,25 @@ namespace I3CHub.Controls
                 return;
             }
 
-            // 0 selects I2C and 1 selects I3C; any other mode skips the transfer and CONF stays 0.
+            // 0 selects I2C and 1 selects I3C; any other mode, or a failed read, leaves the model
+            // as it was.
+            bool rv = false;
             switch (sensor.communicationMode)
             {
                 case 0: // I2C
-                    EVK.ReadGenericRegister(SC, I2CStat, CONFIG_reg.address, CONFIG_reg.bytes_count, ref CONF);
+                    rv = EVK.ReadGenericRegister(SC, I2CStat, CONFIG_reg.address, CONFIG_reg.bytes_count, ref CONF);
                     break;
                 case 1: // I3C
-                    EVK.ReadGenericRegisterI3C(SC, I3CStat, CONFIG_reg.address, CONFIG_reg.bytes_count, ref CONF);
+                    rv = EVK.ReadGenericRegisterI3C(SC, I3CStat, CONFIG_reg.address, CONFIG_reg.bytes_count, ref CONF);
                     break;
             }//switch
 
-            Console.WriteLine("TEMP REGISTER : " + CONF);
-            // Only the low 16 bits are kept, e.g. 0x0001_60A0 becomes 0x60A0.
-            DMV.ConfRegisterVal = (ushort)CONF;
+            if (rv)
+            {
+                Console.WriteLine("TEMP REGISTER : " + CONF);
+                // Only the low 16 bits are kept, e.g. 0x0001_60A0 becomes 0x60A0.
+                DMV.ConfRegisterVal = (ushort)CONF;
+            }
         }
 
         private void buttonWrite_Click(object sender, RoutedEventArgs e)

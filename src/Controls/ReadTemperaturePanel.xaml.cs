@@ -62,13 +62,16 @@ namespace I3CHub.Controls
         }
 
         /// <summary>
-        /// The flag is cleared before Stop so that a tick already running sees it and does not
-        /// restart the timer.
+        /// The flag is set under the same lock as the tick's re-arm, so a tick already running
+        /// sees it and does not restart the timer.
         /// </summary>
         private void StopTimer()
         {
-            stopTimer = true;
-            poolReadTempTimer.Stop();
+            lock (poolReadTempTimer)
+            {
+                stopTimer = true;
+                poolReadTempTimer.Stop();
+            }
         }
 
         /// <summary>
@@ -107,8 +110,11 @@ namespace I3CHub.Controls
 
             // Re-arming happens after the read and redraw, so the period is the interval plus the
             // read time. With 500 ms and a 20 ms read, ticks land about 520 ms apart.
-            if(!stopTimer)
-                poolReadTempTimer.Start();
+            lock (poolReadTempTimer)
+            {
+                if(!stopTimer)
+                    poolReadTempTimer.Start();
+            }
         }
 
         private void buttonStartReadTemp_Click(object sender, RoutedEventArgs e)
@@ -281,7 +287,9 @@ namespace I3CHub.Controls
             comboCTFreq.SelectedIndex = 2;
 
             stopTimer = true;
-            SetTimer();
+            // A reload keeps the one timer, so a poll started before it can still be stopped.
+            if (poolReadTempTimer == null)
+                SetTimer();
 
             // Setting this raises radioOneShot_Checked, which calls StopTimer. That is why
             // SetTimer has to run first.

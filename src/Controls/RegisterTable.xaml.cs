@@ -150,12 +150,12 @@ namespace I3CHub.Controls
 
         public void SetPageRegister()
         {
-            if (DMV.PageIndex < 0)
+            if (DMV.PageIndex < 0 || sensor == null)
             {
                 return;
             }
             // Register 0x7F takes the page number in a single byte, so PageIndex above 255 is
-            // truncated by the cast; a negative index skips the page write.
+            // truncated by the cast; a negative index or no device skips the page write.
             switch (sensor.communicationMode)
             {
                 case SensorDevice.MODE_SELECT_I2C:
@@ -292,8 +292,11 @@ namespace I3CHub.Controls
         public void UnserializeRegisters(string serializedRegisters)
         {
             // Drops the "REGISTERS=" prefix by length only, without checking it; text shorter than
-            // the prefix plus one throws ArgumentOutOfRangeException, which the load button's
-            // handler does not catch.
+            // the prefix plus one changes nothing.
+            if (serializedRegisters.Length <= PRM_REGISTERS.Length)
+            {
+                return;
+            }
             serializedRegisters = serializedRegisters.Substring(PRM_REGISTERS.Length + 1);
             string[] sRegsList = serializedRegisters.Split(';');
             // Splitting on ';' leaves an empty last item after the trailing separator; it and any
@@ -383,9 +386,7 @@ namespace I3CHub.Controls
             {
                 try
                 {
-                    // The reader from OpenText is never disposed, so the file stays open until it
-                    // is finalized.
-                    serializedRegisters = System.IO.File.OpenText(theDialog.FileName).ReadToEnd();
+                    serializedRegisters = System.IO.File.ReadAllText(theDialog.FileName);
                     UnserializeRegisters(serializedRegisters);
                 }
                 catch (System.Security.SecurityException ex)
@@ -429,6 +430,10 @@ namespace I3CHub.Controls
 
         public bool LoadRegisterSet(string FileName, RegisterSet RegSet)
         {
+            if (sensor == null)
+            {
+                return false;
+            }
             try
             {
                 // Reads the layout file into the current set's register list using PointerOffset,

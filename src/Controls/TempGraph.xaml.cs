@@ -117,7 +117,11 @@ namespace I3CHub.Controls
 
         public void adjustMinMax()
         {
-            // With no samples these starting values remain, giving minTemp 998 and maxTemp −998.
+            // With no samples the range is left as it was, 20 to 35 at first.
+            if (REAL_VAL == 0)
+            {
+                return;
+            }
             float minVal = 1000; float maxVal = -1000;
             for(int i = 0; i < REAL_VAL; i++)
             {

@@ -146,9 +146,8 @@ namespace I3CHub.Devices
         public SensorDevice(int _id)
         {
             id = _id;
-            // Type is left at 0 here, which equals TYPE_P3T1175, unlike the other constructors
-            // that set TYPE_NOTSELECTED.
             communicationMode = MODE_SELECT_I2C;
+            Type = TYPE_NOTSELECTED;
 
         }
 

@@ -98,6 +98,7 @@ namespace I3CHub.ModelView
             set
             {
                 SetProperty(ref _FHBit, value);
+                UpdateConfigRegister();
             }
         }
 
@@ -110,6 +111,7 @@ namespace I3CHub.ModelView
             set
             {
                 SetProperty(ref _FLBit, value);
+                UpdateConfigRegister();
             }
         }
 
@@ -171,7 +173,7 @@ namespace I3CHub.ModelView
                 // rather than the old one.
                 SetProperty(ref _ConfRegisterVal, value);
                 UpdateConfigBits();
-                _ConfRegisterHex = _ConfRegisterVal.ToString("X4");
+                _ConfRegisterHex = GeneralConfigurations.HexPrefix + _ConfRegisterVal.ToString("X");
             }
         }
 

@@ -110,7 +110,7 @@ namespace I3CHub.ModelView
                 SetProperty(ref _ConfRegisterVal, value);
                 UpdateConfigBits();
 
-                _ConfRegisterHex =_ConfRegisterVal.ToString("X2");
+                _ConfRegisterHex = GeneralConfigurations.HexPrefix + _ConfRegisterVal.ToString("X");
             }
         }
 

@@ -18,8 +18,9 @@ namespace I3CHub.Tests
             byte[] bytes = new byte[4];
             Assert.Equal(2, GeneralConfigurations.HexStringtoByteArray("0xABC", ref bytes));
             Assert.Equal(new byte[] { 0x0A, 0xBC }, bytes[..2]);
-            Assert.Equal(2, GeneralConfigurations.HexStringtoByteArray("zz 30", ref bytes));
-            Assert.Equal(new byte[] { 0x00, 0x30 }, bytes[..2]);
+            Assert.Equal(3, GeneralConfigurations.HexStringtoByteArray("01 0x12 0x34", ref bytes));
+            Assert.Equal(new byte[] { 0x01, 0x12, 0x34 }, bytes[..3]);
+            Assert.Equal(0, GeneralConfigurations.HexStringtoByteArray("zz 30", ref bytes));
         }
 
         [Fact]

@@ -79,6 +79,24 @@ namespace I3CHub.Tests
         }
 
         [Fact]
+        public void SramTransfersReportAFailedBus()
+        {
+            using BoardRig rig = new BoardRig(0x50);
+            SensorDevice hub = new SensorDevice(0, 0x70, 0x30);
+            hub.SRAMAddress = 0x50;
+            byte[] data = { 1, 2, 3, 4 };
+            byte[] read = new byte[128];
+
+            Assert.True(rig.EVK.WriteSRAM(rig.SC, hub, rig.I2CStat, rig.I3CStat, 8, 4, data));
+            Assert.Equal(4, rig.EVK.ReadSRAM(rig.SC, hub, rig.I2CStat, rig.I3CStat, 8, 4, read));
+            Assert.Equal(data, read[..4]);
+
+            hub.SRAMAddress = 0x51;
+            Assert.False(rig.EVK.WriteSRAM(rig.SC, hub, rig.I2CStat, rig.I3CStat, 8, 4, data));
+            Assert.Equal(-1, rig.EVK.ReadSRAM(rig.SC, hub, rig.I2CStat, rig.I3CStat, 8, 4, read));
+        }
+
+        [Fact]
         public void LayoutFileSkipsCommentsAndOffsetsPagedAddresses()
         {
             string file = Path.GetTempFileName();

@@ -26,6 +26,10 @@ namespace I3CHub.Tests
             Assert.Equal("48", row.StaticAddress);
             Assert.Equal("Selected", row.IsSelectedStr);
             Assert.Equal(2, sensor.getTHIGHRegister().bytes_count);
+
+            SensorDevice first = new SensorDevice(1);
+            first.initType(SensorDevice.TYPE_P3T1175);
+            Assert.NotNull(first.getTemperatureRegister());
         }
 
         [Fact]
@@ -118,6 +122,11 @@ namespace I3CHub.Tests
             Assert.Equal(0xE5, dmv.ConfRegisterVal);
             Assert.Equal("0xE5", dmv.ConfRegisterHex);
             Assert.Equal(1, dmv.RegisterBitsCollection[7].bit);
+            P3T1108UKConfigRegisterModelView uk = new P3T1108UKConfigRegisterModelView();
+            uk.InitBitCollection();
+            uk.FHBit = 1;
+            Assert.Equal(0x1000, uk.ConfRegisterVal);
+            Assert.Equal("0x1000", uk.ConfRegisterHex);
 
             using BoardRig rig = new BoardRig(0x48);
             SensorDevice sensor = new SensorDevice(0, 0x48, 0x30);
@@ -133,6 +142,9 @@ namespace I3CHub.Tests
             Assert.Equal(0xE5u, value);
             Assert.Equal(0xE5u, reported.config);
             Assert.Equal(0x48, reported.address);
+
+            rig.I2CStat.Address = 0x49;
+            Assert.False(rig.EVK.ReadConfigurationRegister(rig.SC, rig.I2CStat, sensor, ref value));
         }
     }
 }
