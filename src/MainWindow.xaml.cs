@@ -49,7 +49,7 @@ namespace I3CHub
             readTemperaturePanel.I3CStat = I3CStat;
             readTemperaturePanel.SC = SC;
             readTemperaturePanel.EVK = EVK;
-            readTemperaturePanel.traph = tempGraph;
+            readTemperaturePanel.tempGraph = tempGraph;
             readTemperaturePanel.BindEvents();
             temperatureMonitor.I2CStat = I2CStat;
             temperatureMonitor.I3CStat = I3CStat;

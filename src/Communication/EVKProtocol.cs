@@ -1026,10 +1026,10 @@ namespace I3CHub.Communication
             }
             buflength = I2CStat.BuildConvertOneShotLPS22HH(ref outBuffer);
             I2CStat.SetState(2);
-            var nope = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
+            int answBufLen_1 = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
             I2CStat.SetState(0);
 
-            if (nope < 0)
+            if (answBufLen_1 < 0)
             {
                 return false;
             }
@@ -1096,10 +1096,10 @@ namespace I3CHub.Communication
 
             buflength = I3CStat.BuildConvertOneShotLPS22HH(ref outBuffer);
             I3CStat.SetState(2);
-            var nope = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
+            int answBufLen_1 = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
             I3CStat.SetState(0);
 
-            if (nope < 0)
+            if (answBufLen_1 < 0)
             {
                 return false;
             }

@@ -32,9 +32,9 @@ namespace I3CHub.Controls
 
         //  ================== 
         //  Register Configuration
-        internal void SetRegister( SensorRegister _srr)
+        internal void SetRegister( SensorRegister _sr)
         {
-            sr = _srr;
+            sr = _sr;
         }
 
         /// <summary>

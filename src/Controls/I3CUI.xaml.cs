@@ -134,7 +134,7 @@ namespace I3CHub.Controls
             // The single & runs all three parses even if one fails. The buffer layout is device
             // address, pointer, then byte count.
             if (GeneralConfigurations.HexToByte(i3cDEVICEADDR_R.Text, ref input[0]) &
-                GeneralConfigurations.HexToByte(i3cIPOINTERADDR_R.Text, ref input[1]) &
+                GeneralConfigurations.HexToByte(i3cPOINTERADDR_R.Text, ref input[1]) &
                 GeneralConfigurations.HexToByte(i3cCOUNT_R.Text, ref input[2]))
             {
 

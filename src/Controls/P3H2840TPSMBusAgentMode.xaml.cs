@@ -82,15 +82,15 @@ namespace I3CHub.Controls
             // Bit 0 is always set on reads and the speed key sits from bit 1 up, e.g. key 2 gives
             // 0x01 + 0x04 = 0x05.
             Speed[0] += (byte)(((byte)DMV.SpeedFrequencies[this.cmbSpeed.SelectedIndex].Key) << 1);
-            byte briveria_Offset = 0;
-            byte briveria_NumOfBytes = 0;
+            byte offsetValue = 0;
+            byte numberOfBytes = 0;
             byte[] Data = new byte[MAX_DATA];
-            GeneralConfigurations.HexToByte(this.txtOffset.Text, ref briveria_Offset);
-            GeneralConfigurations.HexToByte(this.txtNumberOfBytes.Text, ref briveria_NumOfBytes);
+            GeneralConfigurations.HexToByte(this.txtOffset.Text, ref offsetValue);
+            GeneralConfigurations.HexToByte(this.txtNumberOfBytes.Text, ref numberOfBytes);
 
             //read data length from register 133
             int num_of_byte = 0;
-            byte[] Offset = new byte[1] { briveria_Offset };  
+            byte[] Offset = new byte[1] { offsetValue };  
 
             // sensor is used without a null check, so a read with no device selected throws. A
             // mode other than I2C or I3C skips both the setup and the readback.
@@ -106,7 +106,7 @@ namespace I3CHub.Controls
                     //Run Read
                     EVK.WriteGenericRegister(SC, I2CStat, 130, 1, new byte[1] { 0x01 });
                     //NumOfBytes
-                    EVK.WriteGenericRegister(SC, I2CStat, 131, 1, new byte[] { briveria_NumOfBytes });
+                    EVK.WriteGenericRegister(SC, I2CStat, 131, 1, new byte[] { numberOfBytes });
                     //Offset
                     EVK.WriteGenericRegister(SC, I2CStat, 132, 1, Offset);
                     break;
@@ -120,7 +120,7 @@ namespace I3CHub.Controls
                     //Run Read
                     EVK.WriteGenericRegisterI3C(SC, I3CStat, 130, 1, new byte[1] { 0x01 });
                     //NumOfBytes
-                    EVK.WriteGenericRegisterI3C(SC, I3CStat, 131, 1, new byte[] { briveria_NumOfBytes });
+                    EVK.WriteGenericRegisterI3C(SC, I3CStat, 131, 1, new byte[] { numberOfBytes });
                     //Offset
                     EVK.WriteGenericRegisterI3C(SC, I3CStat, 132, 1, Offset);
                     break;
@@ -136,10 +136,10 @@ namespace I3CHub.Controls
                 case SensorDevice.MODE_SELECT_I2C:
                     // num_of_byte receives the count actually returned, and only that many bytes
                     // are shown.
-                    EVK.ReadGenericBuffer(SC, I2CStat, 133, briveria_NumOfBytes, ref Data, ref num_of_byte);
+                    EVK.ReadGenericBuffer(SC, I2CStat, 133, numberOfBytes, ref Data, ref num_of_byte);
                     break;
                 case SensorDevice.MODE_SELECT_I3C:
-                    EVK.ReadGenericBufferI3C(SC, I3CStat, 133, briveria_NumOfBytes, ref Data, ref num_of_byte);
+                    EVK.ReadGenericBufferI3C(SC, I3CStat, 133, numberOfBytes, ref Data, ref num_of_byte);
                     break;
 
             }            
@@ -167,19 +167,19 @@ namespace I3CHub.Controls
             
             // Write speed is always 0x00, and the combo box is ignored here.
             byte[] Speed = new byte[1] { 0x00 };
-            byte briveria_Offset = 0;
-            byte briveria_NumOfBytes = 0;
+            byte offsetValue = 0;
+            byte numberOfBytes = 0;
             byte[] Data = new byte[MAX_DATA];
-            GeneralConfigurations.HexToByte(this.txtOffset.Text, ref briveria_Offset);
-            GeneralConfigurations.HexToByte(this.txtNumberOfBytes.Text, ref briveria_NumOfBytes);
+            GeneralConfigurations.HexToByte(this.txtOffset.Text, ref offsetValue);
+            GeneralConfigurations.HexToByte(this.txtNumberOfBytes.Text, ref numberOfBytes);
             // The register write frame holds four header bytes and the data in 150 bytes.
-            if (briveria_NumOfBytes > MAX_DATA - 4)
+            if (numberOfBytes > MAX_DATA - 4)
             {
                 return;
             }
             // Hex text in txtData fills the buffer. Bytes beyond the parsed text stay 0.
             GeneralConfigurations.HexStringtoByteArray(this.txtData.Text, ref Data);
-            byte[] Offset = new byte[1] { briveria_Offset };
+            byte[] Offset = new byte[1] { offsetValue };
 
 
             switch (sensor.communicationMode)
@@ -192,13 +192,13 @@ namespace I3CHub.Controls
                     //Speed                    
                     EVK.WriteGenericRegister(SC, I2CStat, 129, 1, Speed);
                     //Run Write
-                    EVK.WriteGenericRegister(SC, I2CStat, 130, 1, new byte[1] { (byte)(briveria_NumOfBytes + 1) });
+                    EVK.WriteGenericRegister(SC, I2CStat, 130, 1, new byte[1] { (byte)(numberOfBytes + 1) });
                     //Offset
                     EVK.WriteGenericRegister(SC, I2CStat, 131, 1, new byte[1]);
                     //Offset
                     EVK.WriteGenericRegister(SC, I2CStat, 132, 1, Offset);
                     //Data
-                    EVK.WriteGenericRegister(SC, I2CStat, 133, briveria_NumOfBytes, Data);
+                    EVK.WriteGenericRegister(SC, I2CStat, 133, numberOfBytes, Data);
                     break;
 
                 case SensorDevice.MODE_SELECT_I3C:
@@ -209,13 +209,13 @@ namespace I3CHub.Controls
                     //Speed                    
                     EVK.WriteGenericRegisterI3C(SC, I3CStat, 129, 1, Speed);
                     //Run Write
-                    EVK.WriteGenericRegisterI3C(SC, I3CStat, 130, 1, new byte[1] { (byte)(briveria_NumOfBytes + 1) });
+                    EVK.WriteGenericRegisterI3C(SC, I3CStat, 130, 1, new byte[1] { (byte)(numberOfBytes + 1) });
                     //Offset
                     EVK.WriteGenericRegisterI3C(SC, I3CStat, 131, 1, new byte[1]);
                     //Offset
                     EVK.WriteGenericRegisterI3C(SC, I3CStat, 132, 1, Offset);
                     //Data
-                    EVK.WriteGenericRegisterI3C(SC, I3CStat, 133, briveria_NumOfBytes, Data);
+                    EVK.WriteGenericRegisterI3C(SC, I3CStat, 133, numberOfBytes, Data);
 
                     break;
 

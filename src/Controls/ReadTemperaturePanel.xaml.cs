@@ -28,7 +28,7 @@ namespace I3CHub.Controls
         public I3C I3CStat;
         public SerialCommunication SC;
         internal EVKProtocol EVK;
-        public TempGraph traph;
+        public TempGraph tempGraph;
         SensorDevice sensor = null;
 
         private ModelView.ReadTemperatureModelView DMV = new ModelView.ReadTemperatureModelView();
@@ -100,11 +100,11 @@ namespace I3CHub.Controls
                     {
 
                         float t = sensor.TempregisterToTemperature(temp);
-                        traph.PushValue(t);
-                        traph.adjustMinMax();
-                        traph.ClearCanvas();
-                        traph.DrawAxes();
-                        traph.PlotArray(null); ;
+                        tempGraph.PushValue(t);
+                        tempGraph.adjustMinMax();
+                        tempGraph.ClearCanvas();
+                        tempGraph.DrawAxes();
+                        tempGraph.PlotArray(null);
                     }));
             }
 

@@ -149,17 +149,17 @@ namespace I3CHub.Controls
 
             if (REAL_VAL < MAX_VAL)
             {
-                for (int iui = 0; iui < REAL_VAL; iui++)
+                for (int i = 0; i < REAL_VAL; i++)
                 {
-                     v[REAL_VAL - iui] = v[REAL_VAL - iui-1];
+                     v[REAL_VAL - i] = v[REAL_VAL - i-1];
                 }
                 REAL_VAL++;
             }
             else
             {
-                for (int iui = 0; iui < MAX_VAL-1; iui++)
+                for (int i = 0; i < MAX_VAL-1; i++)
                 {
-                    v[MAX_VAL - 1- iui] = v[MAX_VAL - iui-2];
+                    v[MAX_VAL - 1- i] = v[MAX_VAL - i-2];
                 }
             }
             v[0] =valf;
@@ -282,9 +282,9 @@ namespace I3CHub.Controls
         Path MakeBezierPath(Point[] points)
         {
 
-            Path pathh = new Path();
+            Path path = new Path();
             var geo = new PathGeometry();
-            pathh.Data = geo;
+            path.Data = geo;
 
             var figure = new PathFigure();
             geo.Figures.Add(figure);
@@ -308,7 +308,7 @@ namespace I3CHub.Controls
 
             segments.Add(poly);
 
-            return pathh;
+            return path;
         }
         Path MakeCurve(Point[] points, double tension)
         {

@@ -80,11 +80,11 @@ namespace I3CHub.ModelView
         void ComputeByValue()
         {
            // Drops the four low bits, leaving the 12-bit reading with its sign in bit 11.
-           uint _registerValue_I3CHub_D0 = (uint)_registerValue >> 4;
-            if( (_registerValue_I3CHub_D0 & ((uint)0x800)) != 0x800)
+           uint reading = (uint)_registerValue >> 4;
+            if( (reading & 0x800) != 0x800)
             {
                 // Example: 0x1900 >> 4 = 0x190 = 400 steps, 400 × 0.0625 = 25 °C.
-                _sliderValue = (int)_registerValue_I3CHub_D0;
+                _sliderValue = (int)reading;
                 _registerValueHex = GeneralConfigurations.HexPrefix + RegisterValue.ToString("X");
                 _temperatureValue = SliderValue * _coeficient;
             }
@@ -93,7 +93,7 @@ namespace I3CHub.ModelView
                 // Negative reading: the slider becomes -(magnitude - 1) while the temperature uses
                 // the full magnitude. Example: 0xFFF0 >> 4 = 0xFFF, inverted gives 0, temperature
                 // -0.0625 °C, slider 0.
-                _sliderValue = (~((int)_registerValue_I3CHub_D0 >> 0) & 0x7ff) & 0x7ff;
+                _sliderValue = ~(int)reading & 0x7ff;
                 _registerValueHex = GeneralConfigurations.HexPrefix + RegisterValue.ToString("X");
                 _temperatureValue = -1 * ((SliderValue+1) * _coeficient);
                 _sliderValue *= -1;
