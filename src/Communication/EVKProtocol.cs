@@ -281,7 +281,7 @@ namespace I3CHub.Communication
             byte[] htonsData = new byte[150];
             byte[] outBufferRegValues = new byte[reg_len];
 
-            if (I2CStat.GetState() != 0)
+            if (I2CStat.GetState() != I2C.ST_IDLE)
             {
                 Log("Invalid I2C State");
                 return false;
@@ -302,9 +302,9 @@ namespace I3CHub.Communication
                 // State 1 marks the channel busy for the duration of the transfer. Any helper
                 // called meanwhile sees a non-zero state and returns false, and it is always reset
                 // to 0 afterward.
-                I2CStat.SetState(1);
+                I2CStat.SetState(I2C.ST_READ);
                 answBufLen = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
-                I2CStat.SetState(0);
+                I2CStat.SetState(I2C.ST_IDLE);
 
                 if (answBufLen > 0)
                 {
@@ -331,7 +331,7 @@ namespace I3CHub.Communication
             byte[] htonsData = new byte[150];
             byte[] outBufferRegValues = new byte[reg_len];
 
-            if (I3CStat.GetState() != 0)
+            if (I3CStat.GetState() != I3C.ST_IDLE)
             {
                 Log("Invalid I3C State");
                 return false;
@@ -346,9 +346,9 @@ namespace I3CHub.Communication
             for (byte i = 0; i < reg_len; i++)
             {
                 buflength = I3CStat.BuildReadRegister((byte)(reg_address + (byte)i), 1, ref outBuffer);
-                I3CStat.SetState(1);
+                I3CStat.SetState(I3C.ST_READ);
                 answBufLen = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
-                I3CStat.SetState(0);
+                I3CStat.SetState(I3C.ST_IDLE);
 
                 if (answBufLen > 0)
                 {
@@ -372,7 +372,7 @@ namespace I3CHub.Communication
         {
             byte[] outBuffer = new byte[150];
 
-            if (I2CStat.GetState() != 0)
+            if (I2CStat.GetState() != I2C.ST_IDLE)
             {
                 Console.WriteLine("Invalid I2C State");
                 return false;
@@ -382,9 +382,9 @@ namespace I3CHub.Communication
             int answBufLen = 0;
 
             buflength = I2CStat.BuildReadRegister(reg_address, reg_len, ref outBuffer);
-            I2CStat.SetState(1);
+            I2CStat.SetState(I2C.ST_READ);
             answBufLen = SendReceiveDataSync(SC, outBuffer, buflength, ref answContent);
-            I2CStat.SetState(0);
+            I2CStat.SetState(I2C.ST_IDLE);
 
             if (answBufLen > 0)
                 return true;
@@ -397,7 +397,7 @@ namespace I3CHub.Communication
             byte[] outBuffer = new byte[150];
             byte[] htonsData = new byte[150];
 
-            if (I2CStat.GetState() != 0)
+            if (I2CStat.GetState() != I2C.ST_IDLE)
             {
                 Log("Invalid I2C State");
                 return false;
@@ -409,9 +409,9 @@ namespace I3CHub.Communication
 
             //build and write val on register with ID written
             buflength = I2CStat.BuildWriteRegister(reg_address, reg_len, reg_value, ref outBuffer);
-            I2CStat.SetState(1);
+            I2CStat.SetState(I2C.ST_READ);
             answBufLen = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
-            I2CStat.SetState(0);
+            I2CStat.SetState(I2C.ST_IDLE);
 
             if (answBufLen > 0)
                 return true;
@@ -423,7 +423,7 @@ namespace I3CHub.Communication
         {
             byte[] outBuffer = new byte[150];
 
-            if (I3CStat.GetState() != 0)
+            if (I3CStat.GetState() != I3C.ST_IDLE)
             {
                 Console.WriteLine("Invalid I3C State");
                 return false;
@@ -433,9 +433,9 @@ namespace I3CHub.Communication
             int answBufLen = 0;
 
             buflength = I3CStat.BuildReadRegister(reg_address, reg_len, ref outBuffer);
-            I3CStat.SetState(1);
+            I3CStat.SetState(I3C.ST_READ);
             answBufLen = SendReceiveDataSync(SC, outBuffer, buflength, ref answContent);
-            I3CStat.SetState(0);
+            I3CStat.SetState(I3C.ST_IDLE);
 
             if (answBufLen > 0)
                 return true;
@@ -448,7 +448,7 @@ namespace I3CHub.Communication
             byte[] outBuffer = new byte[150];
             byte[] htonsData = new byte[150];
 
-            if (I3CStat.GetState() != 0)
+            if (I3CStat.GetState() != I3C.ST_IDLE)
             {
                 Log("Invalid I3C State");
                 return false;
@@ -460,9 +460,9 @@ namespace I3CHub.Communication
 
             //build and write val on register with ID written
             buflength = I3CStat.BuildWriteRegister(reg_address, reg_len, reg_value, ref outBuffer);
-            I3CStat.SetState(1);
+            I3CStat.SetState(I3C.ST_READ);
             answBufLen = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
-            I3CStat.SetState(0);
+            I3CStat.SetState(I3C.ST_IDLE);
 
             if (answBufLen > 0)
                 return true;
@@ -475,7 +475,7 @@ namespace I3CHub.Communication
             byte[] outBuffer = new byte[150];
             byte[] htonsData = new byte[150];
 
-            if (I3CStat.GetState() != 0)
+            if (I3CStat.GetState() != I3C.ST_IDLE)
             {
                 Log("Invalid I3C State");
                 return false;
@@ -486,9 +486,9 @@ namespace I3CHub.Communication
 
 
             buflength = I3CStat.BuildWriteBuffer(ccc_command, buffer_len, buffer_value, ref outBuffer);
-            I3CStat.SetState(1);
+            I3CStat.SetState(I3C.ST_READ);
             answBufLen = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
-            I3CStat.SetState(0);
+            I3CStat.SetState(I3C.ST_IDLE);
 
             if (answBufLen > 0)
                 return true;
@@ -499,7 +499,7 @@ namespace I3CHub.Communication
         {
             byte[] outBuffer = new byte[150];
 
-            if (I3CStat.GetState() != 0)
+            if (I3CStat.GetState() != I3C.ST_IDLE)
             {
                 Log("Invalid I3C State");
                 return false;
@@ -509,9 +509,9 @@ namespace I3CHub.Communication
             int answBufLen = 0;
 
             buflength = I3CStat.BuildWriteBuffer(ccc_command, buffer_len, buffer_value, ref outBuffer);
-            I3CStat.SetState(1);
+            I3CStat.SetState(I3C.ST_READ);
             answBufLen = SendReceiveDataSync(SC, outBuffer, buflength, ref answContent);
-            I3CStat.SetState(0);
+            I3CStat.SetState(I3C.ST_IDLE);
 
             // answContentLen is -1 on failure so callers can tell "no reply" apart from a length.
             answContentLen = -1;
@@ -528,7 +528,7 @@ namespace I3CHub.Communication
             byte[] outBuffer = new byte[150];
             byte[] htonsData = new byte[150];
 
-            if (I2CStat.GetState() != 0)
+            if (I2CStat.GetState() != I2C.ST_IDLE)
             {
                 Log("Invalid I2C State");
                 return false;
@@ -539,9 +539,9 @@ namespace I3CHub.Communication
 
 
             buflength = I2CStat.BuildWriteBuffer(ccc_command, buffer_len, buffer_value, ref outBuffer);
-            I2CStat.SetState(1);
+            I2CStat.SetState(I2C.ST_READ);
             answBufLen = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
-            I2CStat.SetState(0);
+            I2CStat.SetState(I2C.ST_IDLE);
 
             if (answBufLen > 0)
                 return true;
@@ -552,7 +552,7 @@ namespace I3CHub.Communication
         {
             byte[] buffer = new byte[150];
 
-            if (I3CStat.GetState() != 0)
+            if (I3CStat.GetState() != I3C.ST_IDLE)
             {
                 Console.WriteLine("Invalid I2C State");
                 return false;
@@ -561,9 +561,9 @@ namespace I3CHub.Communication
             int buflength = 0;
 
             buflength = I3CStat.BuildWriteBuffer(ccc_command, buffer_len, buffer_value, ref buffer);
-            I3CStat.SetState(1);
+            I3CStat.SetState(I3C.ST_READ);
             recv_len = SendReceiveDataSync(SC, buffer, buflength, ref answContent);
-            I3CStat.SetState(0);
+            I3CStat.SetState(I3C.ST_IDLE);
 
             if (recv_len > 0)
                 return true;
@@ -574,7 +574,7 @@ namespace I3CHub.Communication
         {
             byte[] buffer = new byte[150];
 
-            if (I2CStat.GetState() != 0)
+            if (I2CStat.GetState() != I2C.ST_IDLE)
             {
                 Console.WriteLine("Invalid I2C State");
                 return false;
@@ -583,9 +583,9 @@ namespace I3CHub.Communication
             int buflength = 0;
 
             buflength = I2CStat.BuildWriteBuffer(ccc_command, buffer_len, buffer_value, ref buffer);
-            I2CStat.SetState(1);
+            I2CStat.SetState(I2C.ST_READ);
             recv_len = SendReceiveDataSync(SC, buffer, buflength, ref answContent);
-            I2CStat.SetState(0);
+            I2CStat.SetState(I2C.ST_IDLE);
 
             if (recv_len > 0)
                 return true;
@@ -598,7 +598,7 @@ namespace I3CHub.Communication
             byte[] outBuffer = new byte[150];
             byte[] htonsData = new byte[150];
 
-            if (I2CStat.GetState() != 0)
+            if (I2CStat.GetState() != I2C.ST_IDLE)
             {
                 Log("Invalid I2C State");
                 return false;
@@ -611,9 +611,9 @@ namespace I3CHub.Communication
             val = 0;
 
             buflength = I2CStat.BuildReadRegister(reg_address, reg_len, ref outBuffer);
-            I2CStat.SetState(1);
+            I2CStat.SetState(I2C.ST_READ);
             answBufLen = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
-            I2CStat.SetState(0);
+            I2CStat.SetState(I2C.ST_IDLE);
 
             if (answBufLen > 0)
             {
@@ -643,7 +643,7 @@ namespace I3CHub.Communication
             byte[] outBuffer = new byte[150];
             byte[] htonsData = new byte[150];
 
-            if (I3CStat.GetState() != 0)
+            if (I3CStat.GetState() != I3C.ST_IDLE)
             {
                 Log("Invalid I3C State");
                 return false;
@@ -657,9 +657,9 @@ namespace I3CHub.Communication
             val = 0;
 
             buflength = I3CStat.BuildReadRegister(reg_address, reg_len, ref outBuffer);
-            I3CStat.SetState(1);
+            I3CStat.SetState(I3C.ST_READ);
             answBufLen = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
-            I3CStat.SetState(0);
+            I3CStat.SetState(I3C.ST_IDLE);
 
             if (answBufLen > 0)
             {
@@ -685,7 +685,7 @@ namespace I3CHub.Communication
             byte[] outBuffer = new byte[150];
             byte[] htonsData = new byte[150];
 
-            if (I2CStat.GetState() != 0)
+            if (I2CStat.GetState() != I2C.ST_IDLE)
             {
                 Log("Invalid I2C State");
                 return false;
@@ -696,9 +696,9 @@ namespace I3CHub.Communication
 
 
             buflength = I2CStat.BuildReadRegister(reg_address, reg_len, ref outBuffer);
-            I2CStat.SetState(1);
+            I2CStat.SetState(I2C.ST_READ);
             answBufLen = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
-            I2CStat.SetState(0);
+            I2CStat.SetState(I2C.ST_IDLE);
 
             if (answBufLen > 0)
             {
@@ -726,7 +726,7 @@ namespace I3CHub.Communication
             byte[] outBuffer = new byte[150];
             byte[] htonsData = new byte[150];
 
-            if (I3CStat.GetState() != 0)
+            if (I3CStat.GetState() != I3C.ST_IDLE)
             {
                 Log("Invalid I3C State");
                 return false;
@@ -737,9 +737,9 @@ namespace I3CHub.Communication
 
 
             buflength = I3CStat.BuildReadRegister(reg_address, reg_len, ref outBuffer);
-            I3CStat.SetState(1);
+            I3CStat.SetState(I3C.ST_READ);
             answBufLen = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
-            I3CStat.SetState(0);
+            I3CStat.SetState(I3C.ST_IDLE);
 
             if (answBufLen > 0)
             {
@@ -836,7 +836,7 @@ namespace I3CHub.Communication
             byte[] htonsData = new byte[150];
 
 
-            if (I2CStat.GetState() != 0)
+            if (I2CStat.GetState() != I2C.ST_IDLE)
             {
                 Log("Invalid I2C State");
                 return false;
@@ -848,9 +848,9 @@ namespace I3CHub.Communication
             // The low byte is read first, then the high byte, combined as low + high * 256. The
             // high byte 0x01 and the low byte 0x2C give 300.
             buflength = I2CStat.BuildReadTempLPS22HH_TMP_L(ref outBuffer);
-            I2CStat.SetState(1);
+            I2CStat.SetState(I2C.ST_READ);
             int answBufLen_0 = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
-            I2CStat.SetState(0);
+            I2CStat.SetState(I2C.ST_IDLE);
 
             if (answBufLen_0 > 0)
             {
@@ -862,9 +862,9 @@ namespace I3CHub.Communication
             }
 
             buflength = I2CStat.BuildReadTempLPS22HH_TMP_H(ref outBuffer);
-            I2CStat.SetState(1);
+            I2CStat.SetState(I2C.ST_READ);
             int answBufLen = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
-            I2CStat.SetState(0);
+            I2CStat.SetState(I2C.ST_IDLE);
 
 
             if (answBufLen > 0)
@@ -888,7 +888,7 @@ namespace I3CHub.Communication
             byte[] htonsData = new byte[150];
 
 
-            if (I3CStat.GetState() != 0)
+            if (I3CStat.GetState() != I3C.ST_IDLE)
             {
                 Log("Invalid I3C State");
                 return false;
@@ -898,9 +898,9 @@ namespace I3CHub.Communication
             uint _temp = 0;
 
             buflength = I3CStat.BuildReadTempLPS22HH_TMP_L(ref outBuffer);
-            I3CStat.SetState(1);
+            I3CStat.SetState(I3C.ST_READ);
             int answBufLen_0 = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
-            I3CStat.SetState(0);
+            I3CStat.SetState(I3C.ST_IDLE);
 
 
             if (answBufLen_0 > 0)
@@ -913,9 +913,9 @@ namespace I3CHub.Communication
             }
 
             buflength = I3CStat.BuildReadTempLPS22HH_TMP_H(ref outBuffer);
-            I3CStat.SetState(1);
+            I3CStat.SetState(I3C.ST_READ);
             int answBufLen = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
-            I3CStat.SetState(0);
+            I3CStat.SetState(I3C.ST_IDLE);
 
 
             if (answBufLen > 0)
@@ -1003,7 +1003,7 @@ namespace I3CHub.Communication
             byte[] htonsData = new byte[150];
 
 
-            if (I2CStat.GetState() != 0)
+            if (I2CStat.GetState() != I2C.ST_IDLE)
             {
                 Log("Invalid I2C State");
                 return false;
@@ -1015,9 +1015,9 @@ namespace I3CHub.Communication
             // State 2 is set only around these configuration writes. Only a negative result counts
             // as failure, so a zero-length reply still continues to the reads.
             buflength = I2CStat.BuildSet0FREQUENCYLPS22HH(ref outBuffer);
-            I2CStat.SetState(2);
+            I2CStat.SetState(I2C.ST_WRITE);
             int answBufLen_0 = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
-            I2CStat.SetState(0);
+            I2CStat.SetState(I2C.ST_IDLE);
 
 
             if (answBufLen_0 < 0)
@@ -1025,9 +1025,9 @@ namespace I3CHub.Communication
                 return false;
             }
             buflength = I2CStat.BuildConvertOneShotLPS22HH(ref outBuffer);
-            I2CStat.SetState(2);
+            I2CStat.SetState(I2C.ST_WRITE);
             int answBufLen_1 = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
-            I2CStat.SetState(0);
+            I2CStat.SetState(I2C.ST_IDLE);
 
             if (answBufLen_1 < 0)
             {
@@ -1035,9 +1035,9 @@ namespace I3CHub.Communication
             }
 
             buflength = I2CStat.BuildReadTempLPS22HH_TMP_L(ref outBuffer);
-            I2CStat.SetState(1);
+            I2CStat.SetState(I2C.ST_READ);
             int answBufLen = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
-            I2CStat.SetState(0);
+            I2CStat.SetState(I2C.ST_IDLE);
 
             if (answBufLen > 0)
             {
@@ -1049,9 +1049,9 @@ namespace I3CHub.Communication
             }
 
             buflength = I2CStat.BuildReadTempLPS22HH_TMP_H(ref outBuffer);
-            I2CStat.SetState(1);
+            I2CStat.SetState(I2C.ST_READ);
             int answBufLen2 = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
-            I2CStat.SetState(0);
+            I2CStat.SetState(I2C.ST_IDLE);
 
             if (answBufLen2 > 0)
             {
@@ -1074,7 +1074,7 @@ namespace I3CHub.Communication
             byte[] htonsData = new byte[150];
 
 
-            if (I3CStat.GetState() != 0)
+            if (I3CStat.GetState() != I3C.ST_IDLE)
             {
                 Log("Invalid I3C State");
                 return false;
@@ -1084,9 +1084,9 @@ namespace I3CHub.Communication
             uint _temp = 0;
 
             buflength = I3CStat.BuildSet0FREQUENCYLPS22HH(ref outBuffer);
-            I3CStat.SetState(2);
+            I3CStat.SetState(I3C.ST_WRITE);
             int answBufLen_0 = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
-            I3CStat.SetState(0);
+            I3CStat.SetState(I3C.ST_IDLE);
 
 
             if (answBufLen_0 < 0)
@@ -1095,9 +1095,9 @@ namespace I3CHub.Communication
             }
 
             buflength = I3CStat.BuildConvertOneShotLPS22HH(ref outBuffer);
-            I3CStat.SetState(2);
+            I3CStat.SetState(I3C.ST_WRITE);
             int answBufLen_1 = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
-            I3CStat.SetState(0);
+            I3CStat.SetState(I3C.ST_IDLE);
 
             if (answBufLen_1 < 0)
             {
@@ -1105,9 +1105,9 @@ namespace I3CHub.Communication
             }
 
             buflength = I3CStat.BuildReadTempLPS22HH_TMP_L(ref outBuffer);
-            I3CStat.SetState(1);
+            I3CStat.SetState(I3C.ST_READ);
             int answBufLen = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
-            I3CStat.SetState(0);
+            I3CStat.SetState(I3C.ST_IDLE);
 
 
             if (answBufLen > 0)
@@ -1120,9 +1120,9 @@ namespace I3CHub.Communication
             }
 
             buflength = I3CStat.BuildReadTempLPS22HH_TMP_H(ref outBuffer);
-            I3CStat.SetState(1);
+            I3CStat.SetState(I3C.ST_READ);
             int answBufLen2 = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
-            I3CStat.SetState(0);
+            I3CStat.SetState(I3C.ST_IDLE);
 
 
             if (answBufLen2 > 0)

@@ -63,7 +63,7 @@ namespace I3CHub.Controls
             // Any IOSCL value other than 0 sets the direction override, but only 1 drives the pin
             // below.
             bool ToWrite = (DMV.IOSCL == 0) ? false : true;
-            EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, 84, (byte)tpid, ToWrite); // DIR_OVR
+            EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, RegisterDefs.P3H2840_TP_SCL_OUT_ENABLE, (byte)tpid, ToWrite); // DIR_OVR
             switch (DMV.IOSCL)
             {
                 //Read
@@ -71,13 +71,13 @@ namespace I3CHub.Controls
                     bool res = false;
                     // Input mode: samples the pin through bit 96 and shows the level in the view
                     // model.
-                    EVK.ReadBit(SC, sensor, I2CStat, I3CStat, 96, (byte)tpid, ref res);
+                    EVK.ReadBit(SC, sensor, I2CStat, I3CStat, RegisterDefs.P3H2840_TP_SCL_IN_LEVEL, (byte)tpid, ref res);
                     DMV.SCLVal = res;
                     break;
 
                 //Write
                 case 1:
-                    EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, 86, (byte)tpid, DMV.SCLVal); // OUT_OVR
+                    EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, RegisterDefs.P3H2840_TP_SCL_OUT_LEVEL, (byte)tpid, DMV.SCLVal); // OUT_OVR
                     break;
             }
             // Agent and async-I3C bits are cleared after every apply, whichever direction was
@@ -92,19 +92,19 @@ namespace I3CHub.Controls
         private void butSDA_Click(object sender, RoutedEventArgs e)
         {
             bool ToWrite = (DMV.IOSDA == 0) ? false : true;
-            EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, 85 , (byte)tpid, ToWrite); // DIR_OVR
+            EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, RegisterDefs.P3H2840_TP_SDA_OUT_ENABLE, (byte)tpid, ToWrite); // DIR_OVR
             switch (DMV.IOSDA)
             {
                 //Read
                 case 0:
                     bool res = false;
-                    EVK.ReadBit(SC, sensor, I2CStat, I3CStat, 97, (byte)tpid, ref res);
+                    EVK.ReadBit(SC, sensor, I2CStat, I3CStat, RegisterDefs.P3H2840_TP_SDA_IN_LEVEL, (byte)tpid, ref res);
                     DMV.SDAVal = res;
                     break;
 
                 //Write
                 case 1:
-                    EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, 87, (byte)tpid, DMV.SDAVal); // OUT_OVR
+                    EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, RegisterDefs.P3H2840_TP_SDA_OUT_LEVEL, (byte)tpid, DMV.SDAVal); // OUT_OVR
                     break;
             }
 

@@ -62,7 +62,7 @@ namespace I3CHub.Controls
             EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, 18, (byte)tpid, true); //NACK
             EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, 23, (byte)tpid, false); //SMB_AGENT
             EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, 24, (byte)tpid, false); //I3C_AGENT
-            EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, 30, (byte)tpid, true); //GPIO_MODE
+            EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, RegisterDefs.P3H2840_GPIOMODE, (byte)tpid, true); //GPIO_MODE
             EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, 81, (byte)tpid, false); //I3C_EN
         }
 
@@ -73,7 +73,7 @@ namespace I3CHub.Controls
         {
             if (sensor == null) return;
 
-            EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, 30, (byte)tpid, false); //GPIO_MODE            
+            EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, RegisterDefs.P3H2840_GPIOMODE, (byte)tpid, false); //GPIO_MODE            
             EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, 18, (byte)tpid, true); //NACK
             EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, 23, (byte)tpid, true); //SMB_AGENT
             EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, 24, (byte)tpid, true); //I3C_AGENT
@@ -82,10 +82,10 @@ namespace I3CHub.Controls
             switch (sensor.communicationMode)
             {
                 case SensorDevice.MODE_SELECT_I2C:
-                    EVK.WriteGenericRegister(SC, I2CStat, 0x7F, 1, new byte[1] { DMV.PagePointer });
+                    EVK.WriteGenericRegister(SC, I2CStat, RegisterDefs.P3H2840_PAGEREGISTERPOINTER, 1, new byte[1] { DMV.PagePointer });
                     break;
                 case SensorDevice.MODE_SELECT_I3C:
-                    EVK.WriteGenericRegisterI3C(SC, I3CStat, 0x7F, 1, new byte[1] { DMV.PagePointer });
+                    EVK.WriteGenericRegisterI3C(SC, I3CStat, RegisterDefs.P3H2840_PAGEREGISTERPOINTER, 1, new byte[1] { DMV.PagePointer });
                     break;
             }
             EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, 81, (byte)tpid, false); // I3C_EN
@@ -99,7 +99,7 @@ namespace I3CHub.Controls
         private void SwitchI3CMode()
         {
             if (sensor == null) return;
-            EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, 30, (byte)tpid, false); //GPIO_MODE
+            EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, RegisterDefs.P3H2840_GPIOMODE, (byte)tpid, false); //GPIO_MODE
             EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, 18, (byte)tpid, true); //NACK
 
             switch (sensor.communicationMode)

@@ -98,7 +98,7 @@ namespace I3CHub.Controls
             {
                 case SensorDevice.MODE_SELECT_I2C:
                     //Write page
-                    EVK.WriteGenericRegister(SC, I2CStat, 0x7F, 1, Page);
+                    EVK.WriteGenericRegister(SC, I2CStat, RegisterDefs.P3H2840_PAGEREGISTERPOINTER, 1, Page);
                     //Write Slave Address
                     EVK.WriteGenericRegister(SC, I2CStat, 128, 1, SlaveAddr);
                     //Speed
@@ -112,7 +112,7 @@ namespace I3CHub.Controls
                     break;
                 case SensorDevice.MODE_SELECT_I3C:
                     //Write page
-                    EVK.WriteGenericRegisterI3C(SC, I3CStat, 0x7F, 1, Page);
+                    EVK.WriteGenericRegisterI3C(SC, I3CStat, RegisterDefs.P3H2840_PAGEREGISTERPOINTER, 1, Page);
                     //Write Slave Address
                     EVK.WriteGenericRegisterI3C(SC, I3CStat, 128, 1, SlaveAddr);
                     //Speed
@@ -128,7 +128,7 @@ namespace I3CHub.Controls
             }            
             // The setup registers must all be written before this bit, since setting SMB_EN starts
             // the transaction.
-            EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, 80, (byte)tpid, true); //SMB_EN
+            EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, RegisterDefs.P3H2840_TPSMBUS_TANSACTION, (byte)tpid, true); //SMB_EN
 
             //Read the data from 133
             switch (sensor.communicationMode)
@@ -186,7 +186,7 @@ namespace I3CHub.Controls
             {
                 case SensorDevice.MODE_SELECT_I2C:
                     //Write page
-                    EVK.WriteGenericRegister(SC, I2CStat, 0x7F, 1, Page);
+                    EVK.WriteGenericRegister(SC, I2CStat, RegisterDefs.P3H2840_PAGEREGISTERPOINTER, 1, Page);
                     //Write Slave Address
                     EVK.WriteGenericRegister(SC, I2CStat, 128, 1, SlaveAddr);
                     //Speed                    
@@ -203,7 +203,7 @@ namespace I3CHub.Controls
 
                 case SensorDevice.MODE_SELECT_I3C:
                     //Write page
-                    EVK.WriteGenericRegisterI3C(SC, I3CStat, 0x7F, 1, Page);
+                    EVK.WriteGenericRegisterI3C(SC, I3CStat, RegisterDefs.P3H2840_PAGEREGISTERPOINTER, 1, Page);
                     //Write Slave Address
                     EVK.WriteGenericRegisterI3C(SC, I3CStat, 128, 1, SlaveAddr);
                     //Speed                    
@@ -220,7 +220,7 @@ namespace I3CHub.Controls
                     break;
 
             }
-            EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, 80, (byte)tpid, true); //SMB_EN
+            EVK.SwitchBit(SC, sensor, I2CStat, I3CStat, RegisterDefs.P3H2840_TPSMBUS_TANSACTION, (byte)tpid, true); //SMB_EN
          
         }
        void GlobalControlsNotifiations.SensorUpdated()

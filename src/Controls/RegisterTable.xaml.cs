@@ -159,10 +159,10 @@ namespace I3CHub.Controls
             switch (sensor.communicationMode)
             {
                 case SensorDevice.MODE_SELECT_I2C:
-                    EVK.WriteGenericRegister(SC, I2CStat, 0x7F, 1, new byte[] { (byte)DMV.PageIndex });
+                    EVK.WriteGenericRegister(SC, I2CStat, RegisterDefs.P3H2840_PAGEREGISTERPOINTER, 1, new byte[] { (byte)DMV.PageIndex });
                     break;
                 case SensorDevice.MODE_SELECT_I3C:
-                    EVK.WriteGenericRegisterI3C(SC, I3CStat, 0x7F, 1, new byte[] { (byte)DMV.PageIndex });
+                    EVK.WriteGenericRegisterI3C(SC, I3CStat, RegisterDefs.P3H2840_PAGEREGISTERPOINTER, 1, new byte[] { (byte)DMV.PageIndex });
                     break;
             }
         }
