@@ -181,11 +181,11 @@ namespace I3CHub
         /// </summary>
         public void LogConsole(string s)
         {
-            Dispatcher.BeginInvoke((Action)(() =>
+            Dispatcher.BeginInvoke(() =>
             {
                 tbLog.AppendText(s + Environment.NewLine);
                 tbLog.ScrollToEnd();
-            }));
+            });
         }
 
         public void UpdateConnectState(bool connectState)
@@ -213,7 +213,7 @@ namespace I3CHub
                 default:
                     return;
             }
-            Dispatcher.BeginInvoke((Action)(() => EVK.OnAsyncTempevent(alert)));
+            Dispatcher.BeginInvoke(() => EVK.OnAsyncTempevent(alert));
         }
 
         public void UpdateCommandAnswer(byte[] buffer, int len)

@@ -298,7 +298,7 @@ namespace I3CHub.Communication
             // bytes, and reg_len above 255 never ends because i is a byte.
             for (byte i = 0; i < reg_len; i++)
             {
-                buflength = I2CStat.BuildReadRegister((byte)(reg_address + (byte)i), 1, ref outBuffer);
+                buflength = I2CStat.BuildReadRegister((byte)(reg_address + i), 1, ref outBuffer);
                 // State 1 marks the channel busy for the duration of the transfer. Any helper
                 // called meanwhile sees a non-zero state and returns false, and it is always reset
                 // to 0 afterward.
@@ -345,7 +345,7 @@ namespace I3CHub.Communication
 
             for (byte i = 0; i < reg_len; i++)
             {
-                buflength = I3CStat.BuildReadRegister((byte)(reg_address + (byte)i), 1, ref outBuffer);
+                buflength = I3CStat.BuildReadRegister((byte)(reg_address + i), 1, ref outBuffer);
                 I3CStat.SetState(I3C.ST_READ);
                 answBufLen = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
                 I3CStat.SetState(I3C.ST_IDLE);
@@ -813,7 +813,7 @@ namespace I3CHub.Communication
             // This payload is the static address of the device followed by the dynamic address to
             // assign to it, sent as command 7.
             outBuffer[0] = (byte)sensor.DeviceAddress;
-            outBuffer[1] = (byte)sensor.DynamicI3CAddress;
+            outBuffer[1] = sensor.DynamicI3CAddress;
             offset = 1 + 1;
 
             if (!WriteGenericBufferI3C(SC, I3CStat, 7, /*CCC_WRITE_ASSIGNADDR*/ offset, outBuffer))
@@ -842,7 +842,7 @@ namespace I3CHub.Communication
                 return false;
             }
 
-            int buflength = (int)4;
+            int buflength = 4;
             uint _temp = 0;
 
             // The low byte is read first, then the high byte, combined as low + high * 256. The
@@ -1337,7 +1337,7 @@ namespace I3CHub.Communication
 
             // The written bit is read back so the console shows what the device actually holds.
             bool retval = false;
-            ReadBit(SC, sensor, I2CStat, I3CStat, reg_addr, (byte)bitpos, ref retval);
+            ReadBit(SC, sensor, I2CStat, I3CStat, reg_addr, bitpos, ref retval);
 
             Console.WriteLine("WR : {0}:{1}", bitvalbool, retval);
         }
@@ -1355,7 +1355,7 @@ namespace I3CHub.Communication
 
 
             bool retbool = false;
-            ReadBit(SC, sensor, I2CStat, I3CStat, reg_addr, (byte)bitpos, ref retbool);
+            ReadBit(SC, sensor, I2CStat, I3CStat, reg_addr, bitpos, ref retbool);
             // bitval is passed by value, so the read-back result is not visible to the caller.
             bitval = retbool == true ? 1 : 0;
 
@@ -1367,12 +1367,12 @@ namespace I3CHub.Communication
             byte bitval = 0;
             if (bitvalbool)
             {
-                bitval = (byte)1;
+                bitval = 1;
             }
 
             // bitpos must be 0 to 7. Larger values shift the 1 out of the byte and leave a mask of
             // 0, so the write leaves the register unchanged.
-            byte bit_val = (byte)((1) << (bitpos - (0)));
+            byte bit_val = (byte)(1 << bitpos);
             byte temp_val = 0;
 
             if (sensor != null)
@@ -1382,7 +1382,7 @@ namespace I3CHub.Communication
                     case SensorDevice.MODE_SELECT_I2C:
                         // This is a read-modify-write, so other bits in the register are kept. If
                         // the read fails, nothing is written.
-                        if (!ReadGenericRegister(SC, I2CStat, (byte)(reg_addr), 1, ref val))
+                        if (!ReadGenericRegister(SC, I2CStat, reg_addr, 1, ref val))
                         {
                             return;
                         }
@@ -1396,11 +1396,11 @@ namespace I3CHub.Communication
                             reg_val[0] = (byte)(temp_val & ~bit_val); //clear bit
                         }
 
-                        WriteGenericRegister(SC, I2CStat, (byte)(reg_addr + 0), 1, reg_val);
+                        WriteGenericRegister(SC, I2CStat, reg_addr, 1, reg_val);
 
                         return;
                     case SensorDevice.MODE_SELECT_I3C:
-                        if (!ReadGenericRegisterI3C(SC, I3CStat, (byte)(reg_addr), 1, ref val))
+                        if (!ReadGenericRegisterI3C(SC, I3CStat, reg_addr, 1, ref val))
                         {
                             return;
                         }
@@ -1414,7 +1414,7 @@ namespace I3CHub.Communication
                             reg_val[0] = (byte)(temp_val & ~bit_val); //clear bit
                         }
 
-                        WriteGenericRegisterI3C(SC, I3CStat, (byte)(reg_addr + 0), 1, reg_val);
+                        WriteGenericRegisterI3C(SC, I3CStat, reg_addr, 1, reg_val);
                         break;
                 }
 
@@ -1424,7 +1424,7 @@ namespace I3CHub.Communication
         {
             uint val = 0;
             byte[] reg_val = new byte[150];
-            byte bit_val = (byte)((1) << (bitpos - (0)));
+            byte bit_val = (byte)(1 << bitpos);
             byte bitval = 0;
 
             if (sensor != null)
@@ -1432,7 +1432,7 @@ namespace I3CHub.Communication
                 switch (sensor.communicationMode)
                 {
                     case SensorDevice.MODE_SELECT_I2C:
-                        ReadGenericRegister(SC, I2CStat, (byte)(reg_addr), 1, ref val);
+                        ReadGenericRegister(SC, I2CStat, reg_addr, 1, ref val);
                         bitval = (byte)val;
                         bitval = (byte)(bitval & bit_val);
                         bitval = (byte)(bitval >> bitpos);
@@ -1440,7 +1440,7 @@ namespace I3CHub.Communication
 
                         return;
                     case SensorDevice.MODE_SELECT_I3C:
-                        ReadGenericRegisterI3C(SC, I3CStat, (byte)(reg_addr), 1, ref val);
+                        ReadGenericRegisterI3C(SC, I3CStat, reg_addr, 1, ref val);
                         bitval = (byte)val;
                         bitval = (byte)(bitval & bit_val);
                         bitval = (byte)(bitval >> bitpos);
@@ -1489,7 +1489,7 @@ namespace I3CHub.Communication
                 switch (sensor.communicationMode)
                 {
                     case SensorDevice.MODE_SELECT_I2C:
-                        if (!ReadGenericRegister(SC, I2CStat, (byte)(reg_addr), 1, ref val))
+                        if (!ReadGenericRegister(SC, I2CStat, reg_addr, 1, ref val))
                         {
                             return false;
                         }
@@ -1499,10 +1499,10 @@ namespace I3CHub.Communication
                         temp_val &= (byte)(~mask_val);
                         reg_val[0] = (byte)(setval | temp_val);
 
-                        return WriteGenericRegister(SC, I2CStat, (byte)(reg_addr + 0), 1, reg_val);
+                        return WriteGenericRegister(SC, I2CStat, reg_addr, 1, reg_val);
 
                     case SensorDevice.MODE_SELECT_I3C:
-                        if (!ReadGenericRegisterI3C(SC, I3CStat, (byte)(reg_addr), 1, ref val))
+                        if (!ReadGenericRegisterI3C(SC, I3CStat, reg_addr, 1, ref val))
                         {
                             return false;
                         }
@@ -1510,7 +1510,7 @@ namespace I3CHub.Communication
                         temp_val &= (byte)(~mask_val);
                         reg_val[0] = (byte)(setval | temp_val);
 
-                        return WriteGenericRegisterI3C(SC, I3CStat, (byte)(reg_addr + 0), 1, reg_val);
+                        return WriteGenericRegisterI3C(SC, I3CStat, reg_addr, 1, reg_val);
                 }
             }
             return false;
@@ -1535,7 +1535,7 @@ namespace I3CHub.Communication
                 switch (sensor.communicationMode)
                 {
                     case SensorDevice.MODE_SELECT_I2C:
-                        bStatus = ReadGenericRegister(SC, I2CStat, (byte)(reg_addr), 1, ref val);
+                        bStatus = ReadGenericRegister(SC, I2CStat, reg_addr, 1, ref val);
                         if (!bStatus)
                         {
                             return false;
@@ -1549,7 +1549,7 @@ namespace I3CHub.Communication
 
                         break;
                     case SensorDevice.MODE_SELECT_I3C:
-                        bStatus = ReadGenericRegisterI3C(SC, I3CStat, (byte)(reg_addr), 1, ref val);
+                        bStatus = ReadGenericRegisterI3C(SC, I3CStat, reg_addr, 1, ref val);
                         if (!bStatus)
                         {
                             return false;
@@ -1755,7 +1755,7 @@ namespace I3CHub.Communication
             buflenghtbytes_count = 3 + (chunk1len);
             outBuffer[0] = sensor.SRAMAddress;
             outBuffer[1] = _addr;
-            outBuffer[2] = (byte)chunk1len;
+            outBuffer[2] = chunk1len;
 
             Array.Copy(_dataArray, 0, outBuffer, 3, chunk1len);
 
@@ -1774,7 +1774,7 @@ namespace I3CHub.Communication
                 buflenghtbytes_count = 3 + (chunk2len);
                 outBuffer[0] = sensor.SRAMAddress;
                 outBuffer[1] = (byte)(_addr + chunk1len);
-                outBuffer[2] = (byte)chunk2len;
+                outBuffer[2] = chunk2len;
 
                 Array.Copy(_dataArray, chunk1len, outBuffer, 3, chunk2len);
                 switch (sensor.communicationMode)
@@ -1792,7 +1792,7 @@ namespace I3CHub.Communication
                 buflenghtbytes_count = 3 + (chunk3len);
                 outBuffer[0] = sensor.SRAMAddress;
                 outBuffer[1] = (byte)(_addr + chunk1len + chunk2len);
-                outBuffer[2] = (byte)chunk3len;
+                outBuffer[2] = chunk3len;
 
                 Array.Copy(_dataArray, chunk1len + chunk2len, outBuffer, 3, chunk3len);
                 switch (sensor.communicationMode)

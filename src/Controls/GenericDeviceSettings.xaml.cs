@@ -60,13 +60,13 @@ namespace I3CHub.Controls
             // Casting to byte keeps only the low 8 bits of the int address.
             this.StaticAddress = (byte)sensor.DeviceAddress;
 
-            DMV.SelectedAddressD1 = (byte)this.StaticAddress;
-            DMV.SelectedAddressD2 = (byte)this.StaticAddress;
-            DMV.SelectedAddressD3 = (byte)this.StaticAddress;
-            DMV.SelectedAddressD4 = (byte)this.StaticAddress;
+            DMV.SelectedAddressD1 = this.StaticAddress;
+            DMV.SelectedAddressD2 = this.StaticAddress;
+            DMV.SelectedAddressD3 = this.StaticAddress;
+            DMV.SelectedAddressD4 = this.StaticAddress;
             DMV.SelectedDynamicAddressD1 = sensor.DynamicI3CAddress.ToString("X2");
 
-            I2CStat.Address = (byte)this.StaticAddress;
+            I2CStat.Address = this.StaticAddress;
             I3CStat.Address = sensor.DynamicI3CAddress;
 
             DMV.SelectedDevice = sensor.Type;

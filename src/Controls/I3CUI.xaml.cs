@@ -28,7 +28,7 @@ namespace I3CHub.Controls
         internal void SetDevice(SensorDevice _sensor)
         {
             this.sensor = _sensor;
-            this.I3CStat.Address = (byte) this.sensor.DynamicI3CAddress;
+            this.I3CStat.Address = this.sensor.DynamicI3CAddress;
             setDynamicAddressfieldsfromSensor();
         }
 

@@ -95,7 +95,7 @@ namespace I3CHub.Controls
                 Console.WriteLine("Coonfiguration regiser not defined ! (CONF) ");
                 return ;
             }
-            data[0] = (byte)(DMV.ConfRegisterVal);
+            data[0] = DMV.ConfRegisterVal;
             // 0 selects I2C and 1 selects I3C; other modes send nothing.
             switch (sensor.communicationMode)
             {

@@ -96,7 +96,7 @@ namespace I3CHub.Controls
             // A failed read skips the plot and still schedules the next tick.
             if (res)
             {
-                    this.Dispatcher.Invoke((System.Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
 
                         float t = sensor.TempregisterToTemperature(temp);
@@ -105,7 +105,7 @@ namespace I3CHub.Controls
                         tempGraph.ClearCanvas();
                         tempGraph.DrawAxes();
                         tempGraph.PlotArray(null);
-                    }));
+                    });
             }
 
             // Re-arming happens after the read and redraw, so the period is the interval plus the

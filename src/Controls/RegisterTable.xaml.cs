@@ -124,7 +124,7 @@ namespace I3CHub.Controls
             }
             sensor = _sensor;
             I2CStat.Address = (byte)sensor.DeviceAddress;
-            I3CStat.Address = (byte)sensor.DynamicI3CAddress;
+            I3CStat.Address = sensor.DynamicI3CAddress;
             // RegSet has to be set through SetRegisterSet before this call, since it picks which
             // register list is shown.
             QueryRegistersFromDevice(RegSet);

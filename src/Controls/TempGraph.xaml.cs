@@ -85,11 +85,11 @@ namespace I3CHub.Controls
                 // appear at 20, 23, 26, 29 and 32.
                 var  tempstep=(maxTemp+2-(minTemp-2))/5;
                 //Y轴上的数值
-                if (i % (int)tempstep == 0)
+                if (i % tempstep == 0)
                 {
                     canvas.Children.Add(axisXDash);
                 }
-                if(i%(int)tempstep==0)
+                if(i%tempstep==0)
                     DrawText(axisXDash.X1 - 35, axisXDash.Y1 - 10, (i+minTemp).ToString() + "º C", Colors.DarkGray);
             }
         }
@@ -172,7 +172,7 @@ namespace I3CHub.Controls
             REAL_VAL = 0;
             for (int i = 0; i < REAL_VAL; i++)
             {
-                v[i] =  (float)(0);
+                v[i] =  0;
             }
         }
 

@@ -55,7 +55,7 @@ namespace I3CHub.Controls
             // Alert types other than SMBus and I3C are ignored.
             switch (e.alertType)
             {
-                case (byte)AlertData.ALERT_TYPE_SMBUS:
+                case AlertData.ALERT_TYPE_SMBUS:
                     Console.WriteLine("ALERT T-MON type : " + e.alertType + " src: " + e.srcPin + "ledstat : " + e.ledStat);
                     // ledStat 0 shows the online icon and 1 shows the offline icon. Any other
                     // value leaves the icon as it was.
@@ -72,7 +72,7 @@ namespace I3CHub.Controls
                             break;
                     }
                     break;
-                case (byte)AlertData.ALERT_TYPE_IBI:
+                case AlertData.ALERT_TYPE_IBI:
 
                     // Only show IBI from our address
                         if (e.srcPin == I3CStat.Address)
@@ -112,10 +112,10 @@ namespace I3CHub.Controls
             // until a configuration response arrives.
             if ((sensor.Type == 0) && (alertOn))
             {
-                this.Dispatcher.Invoke((System.Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     imageIBIStatus.Source = new BitmapImage(new Uri(@"/I3CHub;component/Images/online.png", UriKind.Relative));
-                }));
+                });
                 alertOn = false;
             }
 
@@ -138,11 +138,11 @@ namespace I3CHub.Controls
 
             if (alertOn)
             {
-                this.Dispatcher.Invoke((System.Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
 
                     imageIBIStatus.Source = new BitmapImage(new Uri(@"/I3CHub;component/Images/online.png", UriKind.Relative));
-                }));
+                });
                 alertOn = false;
             }
         }

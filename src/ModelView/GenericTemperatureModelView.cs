@@ -125,7 +125,7 @@ namespace I3CHub.ModelView
                 _registerValue <<= 4;
                 _registerValueHex = GeneralConfigurations.HexPrefix + RegisterValue.ToString("X");
 
-                _temperatureValue = (float)((float)(_sliderValuePositive + 1) * _coeficient) * -1.0f;
+                _temperatureValue = ((_sliderValuePositive + 1) * _coeficient) * -1.0f;
             }
 
             UpdateProperty(ref _registerValue, _registerValue, "RegisterValue");

@@ -263,7 +263,7 @@ namespace I3CHub.ModelView
 
         public byte computeFromBitByBit()
         {
-            return (byte)((byte)(0) +
+            return (byte)(
                 (byte)(_registerBits[7] << 7)
               + (byte)(_registerBits[6] << 6)
               + (byte)(_registerBits[5] << 5)
