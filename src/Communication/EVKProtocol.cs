@@ -299,9 +299,9 @@ namespace I3CHub.Communication
             for (byte i = 0; i < reg_len; i++)
             {
                 buflength = I2CStat.BuildReadRegister((byte)(reg_address + i), 1, ref outBuffer);
-                // State 1 marks the channel busy for the duration of the transfer. Any helper
-                // called meanwhile sees a non-zero state and returns false, and it is always reset
-                // to 0 afterward.
+                // ST_READ marks the channel busy for the duration of the transfer. Any helper
+                // called meanwhile sees a state other than ST_IDLE and returns false, and it is
+                // always reset to ST_IDLE afterward.
                 I2CStat.SetState(I2C.ST_READ);
                 answBufLen = SendReceiveDataSync(SC, outBuffer, buflength, ref htonsData);
                 I2CStat.SetState(I2C.ST_IDLE);
@@ -1012,7 +1012,7 @@ namespace I3CHub.Communication
             int buflength = 4;
             uint _temp = 0;
 
-            // State 2 is set only around these configuration writes. Only a negative result counts
+            // ST_WRITE is set only around these configuration writes. Only a negative result counts
             // as failure, so a zero-length reply still continues to the reads.
             buflength = I2CStat.BuildSet0FREQUENCYLPS22HH(ref outBuffer);
             I2CStat.SetState(I2C.ST_WRITE);
